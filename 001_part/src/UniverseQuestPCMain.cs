@@ -1,0 +1,19 @@
+class UniverseQuestPCMain
+{
+    static void Main()
+    {
+        // Инициализируем игру
+        UniverseQuestGame.InitUniverseQuest();
+
+        // Caption must be set before CorePC.Create, which builds the window.
+        CorePC.FormCaption = "UniverseQuestPC (FrameWorkCore v1.5.6)";
+
+        CorePC.Create();
+        Core.Get.Init();
+
+        // Restores saved state only after the engine is initialised.
+        Core.Get.Deserialize(true);
+
+        CorePC.Get.Run();
+    }
+}

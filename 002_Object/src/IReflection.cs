@@ -1,0 +1,7 @@
+public interface IReflection
+{
+    /// <summary>
+    /// Tells how the named property is filtered.
+    /// </summary>
+    PropertyFilter GetPropertyFilter(string property);
+}

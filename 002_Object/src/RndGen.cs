@@ -1,0 +1,19 @@
+using System;
+
+public class RndGen
+{
+    // random number generator
+    private static Random sRndGen = new Random();
+
+    // get random integer between min and max, included
+    public static int GetInt(int min, int max)
+    {
+        // Any negative max gives 0 even when min is lower, such as the range -5..-1.
+        if (max < 0 || max < min)
+            return 0;
+
+        // Random.Next excludes its upper bound, hence the +1; max equal to int.MaxValue overflows
+        // this sum.
+        return sRndGen.Next(min, max + 1);
+    }
+}

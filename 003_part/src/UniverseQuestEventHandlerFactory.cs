@@ -1,0 +1,11 @@
+using System;
+
+using FWCore;
+
+public class UniverseQuestEventHandlerFactory : EventHandlerFactory {
+	public override EventHandler Create() {
+		// Creates the game-specific handler, which UniverseQuestEventHandler.Get relies on by
+		// casting.
+		return new UniverseQuestEventHandler();
+	}
+}
