@@ -35,13 +35,13 @@ public class CorePC : Core
 
     public override void Init()
     {
+        LoggerPC.Init();
         FileIOPC.Init();
         base.Init();
 
         // The form is created after base.Init, so the user profile is available for the saved
         // window geometry.
         FormInit();
-        LoggerPC.Init();
         NetServicesPC.Init();
         MediaLibraryServicesPC.Init();
     }

@@ -43,7 +43,7 @@ public class FileIO
 	/// Prefers the encoded path when it exists, so an encoded copy shadows a plain file of the same
 	/// name. Returns -1 on failure.
 	/// </summary>
-	public int OpenFileR( string path, bool text, bool userStorage )
+	public int OpenFileR( string path, bool text = true, bool userStorage = false )
 	{
 		// Check for encoded file
 		string	ePath = EPath( path );

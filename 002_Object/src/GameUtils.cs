@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using FWCore.Object;
 
 
 /// <summary>
@@ -138,7 +137,7 @@ public class GameUtils : BaseProcess
 	/// Does nothing until both the page switcher and button template refs are set. The dialog
 	/// elements are built on first call only, so addBkgRect counts only then.
 	/// </summary>
-	public void ShowYesNoDialog(Page currentPage, string dialogText, Action<GuiButton> yesCbk, Action<GuiButton> noCbk, string yesEvent, string noEvent, bool addBkgRect)
+	public void ShowYesNoDialog(Page currentPage, string dialogText, Action<GuiButton> yesCbk, Action<GuiButton> noCbk, string yesEvent = null, string noEvent = null, bool addBkgRect = false)
 	{
 		if(mDialogPageSwitcher == null || mDialogButtonTemplate == null)
 			return;

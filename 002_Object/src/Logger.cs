@@ -27,9 +27,9 @@ public class Logger
 	public void ObjectError(string s, int objId, string objName) { if(CanLog(LogLevel.ERROR)) ObjectLog(LogLevel.ERROR, objId, objName, s); }
 	public void ObjectWarning(string s, int objId, string objName) { if(CanLog(LogLevel.WARNING)) ObjectLog(LogLevel.WARNING, objId, objName, s); }
 	public void ObjectVerbose(string s, int objId, string objName) { if(CanLog(LogLevel.VERBOSE)) ObjectLog(LogLevel.VERBOSE, objId, objName, s); }
-	public void ScriptError(string s, string scriptFunction, string scriptLine) { if(CanLog(LogLevel.ERROR)) ScriptLog(LogLevel.ERROR, scriptFunction, scriptLine, s); }
+	public void ScriptError(string s, string scriptFunction, string scriptLine = null) { if(CanLog(LogLevel.ERROR)) ScriptLog(LogLevel.ERROR, scriptFunction, scriptLine, s); }
 	public void ScriptWarning(string s, string scriptFunction, string scriptLine) { if(CanLog(LogLevel.WARNING)) ScriptLog(LogLevel.WARNING, scriptFunction, scriptLine, s); }
-	public void ScriptVerbose(string s, string scriptFunction, string scriptLine) { if(CanLog(LogLevel.VERBOSE)) ScriptLog(LogLevel.VERBOSE, scriptFunction, scriptLine, s); }
+	public void ScriptVerbose(string s, string scriptFunction, string scriptLine = null) { if(CanLog(LogLevel.VERBOSE)) ScriptLog(LogLevel.VERBOSE, scriptFunction, scriptLine, s); }
 
 	private bool CanLog(LogLevel level)
 	{

@@ -1,11 +1,3 @@
-public enum PageSwitcherPosAnimationType
-{
-	RIGHT_TO_LEFT,
-	LEFT_TO_RIGHT,
-	UP_TO_DOWN,
-	DOWN_TO_UP
-}
-
 public class PageSwitcherPos : PageSwitcher
 {
 	public PageSwitcherPosAnimationType AnimationType { get; set; }

@@ -110,7 +110,7 @@ public class StringUtils
         return null;
     }
 
-    public static string SubStringToChar(string s, char c, bool includeTagChar)
+    public static string SubStringToChar(string s, char c, bool includeTagChar = false)
     {
         var pos = s.IndexOf(c);
 
@@ -124,7 +124,7 @@ public class StringUtils
         return null;
     }
 
-    public static string SubStringFromCharToChar(string s, char c1, char c2, bool includeTagChars)
+    public static string SubStringFromCharToChar(string s, char c1, char c2, bool includeTagChars = false)
     {
         var pos1 = s.IndexOf(c1);
         // Both searches start from the beginning, so if c2 first appears before c1, the result is

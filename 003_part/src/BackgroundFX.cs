@@ -1,4 +1,3 @@
-using FWCore;
 
 public class BackgroundFX : GuiRotatedFilledRect {
 	protected override void DoRender() {

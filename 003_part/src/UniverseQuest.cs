@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 
-using FWCore;
 
 public class UniverseQuest : BaseProcess {
 	public static UniverseQuest Get { get; private set; }

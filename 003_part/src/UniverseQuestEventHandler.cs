@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using FWCore;
 
 class UniverseQuestEventHandler : EventHandler {
 	internal static UniverseQuestEventHandler Get { get { return EventHandler.Get as UniverseQuestEventHandler; } }

@@ -1,6 +1,5 @@
 using System;
 
-using FWCore;
 
 public class UniverseQuestEventHandlerFactory : EventHandlerFactory {
 	public override EventHandler Create() {

@@ -1,4 +1,3 @@
-using FWCore;
 
 public class UniverseQuestGame {
 	public static void InitUniverseQuest() {

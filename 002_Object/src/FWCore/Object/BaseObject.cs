@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using FWCore.Debug;
-using FWCore.Gui;
-using FWCore.Serialize;
 
 
-namespace FWCore.Object
-{
 /// <summary>
 /// Base of every framework object: carries an id, a name, a bound derived from position, size and
 /// pivot, and the list of objects that hold a Ref to it.
@@ -41,7 +36,7 @@ public class BaseObject : IReflection, ISnappable
 	public string Name {
 		get => mName;
 		// Invalid names are logged and ignored, leaving the old name in place.
-		set { if(CheckName(value)) mName = value; else FWCore.Debug.Logger.Get.ObjectError("Attempt to set invalid name (" + value + ") to object", this.Id, this.Name); }
+		set { if(CheckName(value)) mName = value; else Logger.Get.ObjectError("Attempt to set invalid name (" + value + ") to object", this.Id, this.Name); }
 	}
 	public Vector2F Position { get => mPosition; set { mPosition = value; UpdateBound(); } }
 	public float PosX { get => mPosition.x; set { mPosition.x = value; UpdateBound(); } }
@@ -175,6 +170,4 @@ public class BaseObject : IReflection, ISnappable
 		this.Bound = Bound.FromPositionSizeAndPivot(mPosition, mSize, mPivot);
 		BoundUpdated();
 	}
-}
-
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using FWCore.Debug;
 
 
-namespace FWCore.Object
-{
 /// <summary>
 /// A callback that fires once its remaining time drops to zero or below.
 /// </summary>
@@ -267,6 +264,4 @@ public class BaseProcess : BaseObject
 		// Counts each event down by the frame delta and drops it once it has fired.
 		mTimeOutEvents.RemoveAll(e => { e.time -= SystemTime.Delta; if(e.time > 0) return false; e.cbk(); return true; });
 	}
-}
-
 }

@@ -1,8 +1,6 @@
 using System;
 
 
-namespace FWCore.Object
-{
 /// <summary>
 /// Setting File reloads at once and records success in Ok; the base Load always fails.
 /// </summary>
@@ -69,6 +67,4 @@ public class JsonResource : BaseResource
 		JSON = JsonRead.GetJsonRead(File);
 		return JSON != null;
 	}
-}
-
 }

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+// The tests share the engine's singletons, so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the program as UniverseQuestPCMain does (game init, CorePC, Init, Deserialize(true)) in a
+/// working folder, with user storage in a fresh temporary folder, then drives it frame by frame and
+/// gives it input through the window's own events, which InputPC turns into Input.Get's state.
+/// </summary>
+public static class ProgramHarness
+{
+    public static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
+    public static string UserDir { get; private set; }
+    public static StringWriter Log { get; private set; }
+
+    /// <summary>
+    /// Starts on the shipped data (the test's folder, where the build copies it) unless another
+    /// working folder is given; keepUserDir keeps the previous start's profile, as a restart does.
+    /// </summary>
+    public static void Start(string workDir = null, bool keepUserDir = false)
+    {
+        foreach (Form f in new System.Collections.ArrayList(Application.OpenForms)) f.Dispose();
+        if (!keepUserDir || UserDir == null)
+        {
+            UserDir = Path.Combine(Path.GetTempPath(), "uqtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(UserDir);
+        }
+        // Mono takes LocalApplicationData from XDG_DATA_HOME.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", UserDir);
+        Directory.SetCurrentDirectory(workDir ?? BinDir);
+        Log = new StringWriter();
+        Console.SetOut(Log);
+        Core.Get?.SetGlobal("softRestart", false);
+
+        UniverseQuestGame.InitUniverseQuest();
+        CorePC.FormCaption = "UniverseQuestPC (FrameWorkCore v1.5.6)";
+        CorePC.Create();
+        Core.Get.Init();
+        Core.Get.Deserialize(true);
+    }
+
+    /// <summary>A new temporary working folder holding the given files (name, content).</summary>
+    public static string WorkDir(params string[] nameContent)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "uqwork-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        for (int i = 0; i + 1 < nameContent.Length; i += 2)
+            File.WriteAllText(Path.Combine(dir, nameContent[i]), nameContent[i + 1]);
+        return dir;
+    }
+
+    public static void Frames(int count = 1)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Core.Get.Advance();
+            Core.Get.Render();
+        }
+    }
+
+    /// <summary>Runs frames until this many seconds of game time have passed.</summary>
+    public static void Seconds(float seconds)
+    {
+        float end = SystemTime.Time + seconds;
+        while (SystemTime.Time < end)
+        {
+            Thread.Sleep(10);
+            Frames();
+        }
+    }
+
+    public static Form Window => (Form)typeof(CorePC).GetField("mForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CorePC.Get);
+
+    /// <summary>Window pixel of a canvas point, as Core maps the canvas into the window.</summary>
+    public static System.Drawing.Point ToWindow(Vector2F canvas)
+    {
+        var size = Window.ClientSize;
+        float scale = Math.Min(size.Width / Core.CanvasW, size.Height / Core.CanvasH);
+        float ox = 0.5f * (size.Width - Core.CanvasW * scale), oy = 0.5f * (size.Height - Core.CanvasH * scale);
+        return new System.Drawing.Point((int)Math.Round(ox + canvas.x * scale), (int)Math.Round(oy + canvas.y * scale));
+    }
+
+    static void Raise(string method, EventArgs args)
+    {
+        typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { args });
+    }
+
+    static MouseEventArgs Mouse(Vector2F canvas, MouseButtons button = MouseButtons.None)
+    {
+        var p = ToWindow(canvas);
+        return new MouseEventArgs(button, 0, p.X, p.Y, 0);
+    }
+
+    public static void MoveTo(Vector2F canvas)
+    {
+        Raise("OnMouseMove", Mouse(canvas));
+        Frames();
+    }
+
+    public static void MoveTo(BaseObject o) { MoveTo(o.Bound.Center); }
+
+    public static void Press(Vector2F canvas) { Raise("OnMouseMove", Mouse(canvas)); Raise("OnMouseDown", Mouse(canvas, MouseButtons.Left)); Frames(); }
+
+    public static void Release(Vector2F canvas) { Raise("OnMouseMove", Mouse(canvas)); Raise("OnMouseUp", Mouse(canvas, MouseButtons.Left)); Frames(); }
+
+    public static void Click(Vector2F canvas)
+    {
+        MoveTo(canvas);
+        Press(canvas);
+        Release(canvas);
+    }
+
+    public static void Click(BaseObject o) { Click(o.Bound.Center); }
+
+    public static void KeyDown(Keys key) { Raise("OnKeyDown", new KeyEventArgs(key)); }
+
+    public static void KeyUp(Keys key) { Raise("OnKeyUp", new KeyEventArgs(key)); }
+
+    public static T El<T>(string name) where T : BaseElement { return Core.Get.GetElement<T>(name); }
+
+    public static bool LoggedError => Log.ToString().Contains("! ERROR !");
+}
