@@ -19,10 +19,12 @@ public static class ProgramHarness
     public static StringWriter Log { get; private set; }
 
     /// <summary>
-    /// Starts on the shipped data (the test's folder, where the build copies it) unless another
-    /// working folder is given; keepUserDir keeps the previous start's profile, as a restart does.
+    /// Starts the game on the shipped data (the test's folder, where the build copies it). Given
+    /// another working folder, it starts the engine alone on that folder's state files, with the
+    /// given event handler factory (the engine's own by default) in place of the game's.
+    /// keepUserDir keeps the previous start's profile, as a second start of the program does.
     /// </summary>
-    public static void Start(string workDir = null, bool keepUserDir = false)
+    public static void Start(string workDir = null, bool keepUserDir = false, EventHandlerFactory factory = null)
     {
         foreach (Form f in new System.Collections.ArrayList(Application.OpenForms)) f.Dispose();
         if (!keepUserDir || UserDir == null)
@@ -35,9 +37,10 @@ public static class ProgramHarness
         Directory.SetCurrentDirectory(workDir ?? BinDir);
         Log = new StringWriter();
         Console.SetOut(Log);
-        Core.Get?.SetGlobal("softRestart", false);
 
         UniverseQuestGame.InitUniverseQuest();
+        if (workDir != null)
+            EventHandlerFactory.Factory = factory ?? new EventHandlerFactory();
         CorePC.FormCaption = "UniverseQuestPC (FrameWorkCore v1.5.6)";
         CorePC.Create();
         Core.Get.Init();
