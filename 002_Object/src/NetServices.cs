@@ -76,7 +76,7 @@ public class NetServices
 					{
 						// Returns false while another request is using the slot, so the key stays
 						// at the head of the queue and is retried.
-						if(HttpRequestStart("https://telemetry.example/tm.php", new Dictionary<string, object>(){
+						if(HttpRequestStart((Environment.GetEnvironmentVariable("UQ_SERVER_URL") ?? "https://telemetry.example") + "/tm.php", new Dictionary<string, object>(){
 							{ "key", mTMPrefix + mTMQueue[0] }
 						}, null))
 						{

@@ -24,7 +24,8 @@ public class UniverseQuest : BaseProcess {
 	}
 
 	internal void CheckForUpdate() {
-		NetServices.Get.HttpResponseAsync("https://apps.example/uqv.txt", mServerVersion, mVersionCheckLocker);
+		// UQ_SERVER_URL points the update check (and the telemetry) at another server.
+		NetServices.Get.HttpResponseAsync((Environment.GetEnvironmentVariable("UQ_SERVER_URL") ?? "https://apps.example") + "/uqv.txt", mServerVersion, mVersionCheckLocker);
 	}
 
 	protected override void Loop() {
