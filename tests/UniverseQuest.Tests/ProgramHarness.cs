@@ -17,15 +17,35 @@ public static class ProgramHarness
     public static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
     public static string UserDir { get; private set; }
     public static StringWriter Log { get; private set; }
+    /// <summary>Where the stand-in server records telemetry keys and the stand-in opener URLs.</summary>
+    public static string TelemetryLog { get; private set; }
+    public static string OpenedLog { get; private set; }
+    static System.Net.HttpListener sServer;
 
     /// <summary>
     /// Starts the game on the shipped data (the test's folder, where the build copies it). Given
     /// another working folder, it starts the engine alone on that folder's state files, with the
     /// given event handler factory (the engine's own by default) in place of the game's.
     /// keepUserDir keeps the previous start's profile, as a second start of the program does.
+    /// The update and telemetry addresses go to a fresh stand-in server on this machine that answers
+    /// serverVersion, and URLs to the stand-in opener.
     /// </summary>
-    public static void Start(string workDir = null, bool keepUserDir = false, EventHandlerFactory factory = null)
+    public static void Start(string workDir = null, bool keepUserDir = false, EventHandlerFactory factory = null, string serverVersion = "20210208")
     {
+        sServer?.Close();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        TelemetryLog = Path.GetTempFileName();
+        OpenedLog = Path.GetTempFileName();
+        sServer = StubServer.Serve(url + "/", serverVersion, TelemetryLog);
+        Environment.SetEnvironmentVariable("UQ_SERVER_URL", url);
+        Environment.SetEnvironmentVariable("UQ_OPENED_LOG", OpenedLog);
+        string stubBin = Path.GetFullPath(Path.Combine(BinDir, "../../../../stubs/bin"));
+        if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubBin))
+            Environment.SetEnvironmentVariable("PATH", stubBin + ":" + Environment.GetEnvironmentVariable("PATH"));
+
         foreach (Form f in new System.Collections.ArrayList(Application.OpenForms)) f.Dispose();
         if (!keepUserDir || UserDir == null)
         {
