@@ -54,7 +54,7 @@ public class UpdateTelemetryTests
     [Theory]
     [InlineData("20210208")]
     [InlineData("20200101")]
-    [InlineData("oops")]
+    [InlineData("2099o101")]
     [InlineData("2099010")]
     [InlineData("209901010")]
     public void AnEqualOlderOrMalformedVersionChangesNothing(string answer)
