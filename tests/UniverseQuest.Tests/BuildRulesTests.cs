@@ -20,13 +20,16 @@ public class BuildRulesTests
         Assert.Null(Reflection.StringToValue("1,x", typeof(Vector2I)));
     }
 
-    [Fact]
-    public void KeyMapNamesAndKeyCharsNamesAreTheSameKeys()
+    [Theory]
+    [InlineData(System.Windows.Forms.Keys.D7, "7")]
+    [InlineData(System.Windows.Forms.Keys.OemOpenBrackets, "[")]
+    [InlineData(System.Windows.Forms.Keys.OemPeriod, ".")]
+    [InlineData(System.Windows.Forms.Keys.Oemtilde, "`")]
+    public void AKeyPressedOnTheWindowTypesItsCharacter(System.Windows.Forms.Keys key, string typed)
     {
-        Assert.Equal(InputKey.N7, InputKey.Seven);
-        Assert.Equal("7", KeyChars.GetChar(InputKey.N7, false, false));
-        Assert.Equal("{", KeyChars.GetChar(InputKey.LBracket, true, false));
-        Assert.Equal(".", KeyChars.GetChar(InputKey.Period, false, false));
-        Assert.Equal(0, (int)InputKey.UNKNOWN);
+        ProgramHarness.Start(ProgramHarness.WorkDir());
+        ProgramHarness.KeyDown(key);
+        ProgramHarness.Frames();
+        Assert.Equal(typed, KeyChars.GetChar(Input.Get.GetFirstPressedKey(), false, false));
     }
 }

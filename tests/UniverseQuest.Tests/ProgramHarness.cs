@@ -47,6 +47,8 @@ public static class ProgramHarness
             Environment.SetEnvironmentVariable("PATH", stubBin + ":" + Environment.GetEnvironmentVariable("PATH"));
 
         foreach (Form f in new System.Collections.ArrayList(Application.OpenForms)) f.Dispose();
+        // The X pointer waits outside the new window, so no motion from where it was comes late.
+        Cursor.Position = new System.Drawing.Point(0, 0);
         if (!keepUserDir || UserDir == null)
         {
             UserDir = Path.Combine(Path.GetTempPath(), "uqtest-" + Guid.NewGuid().ToString("N"));
@@ -108,14 +110,22 @@ public static class ProgramHarness
         return new System.Drawing.Point((int)Math.Round(ox + canvas.x * scale), (int)Math.Round(oy + canvas.y * scale));
     }
 
+    /// <summary>
+    /// Queues a window event, so that it is dispatched, as a real one is, while the next frame's
+    /// Input.Advance pumps the window's messages.
+    /// </summary>
     static void Raise(string method, EventArgs args)
     {
-        typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { args });
+        Form window = Window;
+        MethodInfo raise = typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+        window.BeginInvoke((Action)(() => raise.Invoke(window, new object[] { args })));
     }
 
     static MouseEventArgs Mouse(Vector2F canvas, MouseButtons button = MouseButtons.None)
     {
         var p = ToWindow(canvas);
+        // The X pointer goes there too, so the display's own motion events agree.
+        Cursor.Position = Window.PointToScreen(p);
         return new MouseEventArgs(button, 0, p.X, p.Y, 0);
     }
 
