@@ -16,8 +16,8 @@ internal class FileIOPC : FileIO
         return (pattern == null) ? Directory.GetFiles(path) : Directory.GetFiles(path, pattern);
     }
 
-    protected override bool FileExists(string path) { return File.Exists(path); }
-    protected override bool DirectoryExists(string path) { return Directory.Exists(path); }
+    protected override bool FileExists(string path) { return File.Exists(LocalPath(path, false)); }
+    protected override bool DirectoryExists(string path) { return Directory.Exists(LocalPath(path, false)); }
 
     private string LocalPath(string path, bool userStorage)
     {
@@ -28,7 +28,7 @@ internal class FileIOPC : FileIO
             // path starts with one.
             path = path.Replace('/', '\\').Replace(@"\\", @"\");
         }
-        return path;
+        return path.Replace('\\', Path.DirectorySeparatorChar);
     }
 
     protected override void CreateDirectoryIfNeeded(string path, bool userStorage)
