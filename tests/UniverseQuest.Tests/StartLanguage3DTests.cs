@@ -36,11 +36,11 @@ public class StartLanguage3DTests
         Assert.Equal("en", Loc.Get.Lang);
         Page menu = El<Page>("PageMainMenu");
 
-        ClickInFrame(El<GuiButton>("BtnLangEN"));
+        Click(El<GuiButton>("BtnLangEN"));
         Frames(2);
         Assert.Same(menu, El<Page>("PageMainMenu"));
 
-        ClickInFrame(El<GuiButton>("BtnLangFR"));
+        Click(El<GuiButton>("BtnLangFR"));
         Frames(2);
         Assert.NotSame(menu, El<Page>("PageMainMenu"));
         Assert.True(Core.Get.GetGlobal<bool>("softRestart"));
@@ -72,7 +72,7 @@ public class StartLanguage3DTests
         FW3DScene scene = Core.Get.GetElement<FW3DScene>();
         GuiButton button = El<GuiButton>("MM3DProtoButton");
         button.Visible = true;
-        ClickInFrame(button);
+        Click(button);
         Assert.True(scene.Active);
 
         Vector3F pos = Camera(scene, "mCamPos");
@@ -89,29 +89,8 @@ public class StartLanguage3DTests
         Frames();
         Assert.NotEqual(dir.x, Camera(scene, "mCamDir").x);
 
-        ClickInFrame(button);
+        Click(button);
         Assert.False(scene.Active);
-    }
-
-    /// <summary>
-    /// ProgramHarness.Click raises the window events between frames, where Input.Advance's CleanUp
-    /// drops the press and the release before PostProcess reads them. Posted to the window, they
-    /// arrive in Application.DoEvents within the frame, as a real click's do.
-    /// </summary>
-    static void ClickInFrame(BaseObject o)
-    {
-        var p = ToWindow(o.Bound.Center);
-        Post("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
-        Post("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0));
-        Frames();
-        Post("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0));
-        Frames();
-    }
-
-    static void Post(string method, EventArgs args)
-    {
-        MethodInfo raise = typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
-        Window.BeginInvoke(new Action(() => raise.Invoke(Window, new object[] { args })));
     }
 
     static Vector3F Camera(FW3DScene scene, string field)
