@@ -242,7 +242,7 @@ public class MusicPlayer {
         }
 
         // check for end of current song
-        if (mSongHandle != -1 && XAIsSoundPlaying(mSongHandle) == 0) {
+        if (!mIsLoading && mSongHandle != -1 && XAIsSoundPlaying(mSongHandle) == 0) {
             XADestroySound(mSongHandle);
             mSongHandle = -1;
         }
