@@ -14,7 +14,7 @@ public class GuiGradientRect : GuiElement
     /// The gradient stays renderable while either end is visible, so a fade from 0 to 1 still
     /// draws.
     /// </summary>
-    protected override bool Renderable { get { return base.Renderable && Visible && (FinalAlpha > 0.0f || GetFinalAlpha(mAlpha2) > 0.0f); } }
+    protected override bool Renderable { get { return (mPage == null || mPage.Visible && mPage.Alpha > 0) && Visible && (FinalAlpha > 0.0f || GetFinalAlpha(mAlpha2) > 0.0f); } }
 
     protected override void DoRender()
     {

@@ -48,7 +48,7 @@ public class RTBox : RTElement
 
     protected override bool CanLoop { get { return mDirty; } }
 
-    public float PosZ { get; set; }
+    public float PosZ { get { return mPosZ; } set { mPosZ = value; mDirty = true; } }
 
     public float SpecK { get; set; }
     public float SpecSharp { get; set; } = 10.0f;
@@ -110,4 +110,6 @@ public class RTBox : RTElement
         RTSetObjectPos(mScene.SceneHandle, mHandle, Bound.Center.x, Bound.Center.y, PosZ);
         mDirty = false;
     }
+
+    private float mPosZ;
 }
