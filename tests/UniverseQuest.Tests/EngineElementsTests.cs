@@ -21,14 +21,6 @@ public class EngineElementsTests
     }
     class RecorderFactory : EventHandlerFactory { public override EventHandler Create() { return new Recorder(); } }
 
-    /// <summary>Takes the URL a link opens, in place of the desktop opener.</summary>
-    class Links : NetServices
-    {
-        public static string Opened;
-        public static void Use() { Opened = null; sInstance = new Links(); }
-        public override void OpenURL(string url) { Opened = url; }
-    }
-
     /// <summary>A game's own box for the collision world.</summary>
     class Box : ISnappable
     {
@@ -73,27 +65,15 @@ public class EngineElementsTests
 
     static T El<T>(string name) where T : BaseElement { return ProgramHarness.El<T>(name); }
 
-    /// <summary>Window input as the running program gets it: posted to the window and dispatched while the next frame pumps messages.</summary>
-    static void Post(string method, EventArgs args)
-    {
-        Form w = ProgramHarness.Window;
-        w.BeginInvoke((Action)(() => typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { args })));
-        ProgramHarness.Frames();
-    }
-    static void Mouse(string method, float x, float y, MouseButtons b = MouseButtons.None)
-    {
-        var p = ProgramHarness.ToWindow(new Vector2F(x, y));
-        Post(method, new MouseEventArgs(b, 0, p.X, p.Y, 0));
-    }
     static void Drag(float x1, float y1, float x2, float y2, Action eachFrame = null)
     {
-        Mouse("OnMouseMove", x1, y1); eachFrame?.Invoke();
-        Mouse("OnMouseDown", x1, y1, MouseButtons.Left); eachFrame?.Invoke();
-        Mouse("OnMouseMove", x2, y2); eachFrame?.Invoke();
-        Mouse("OnMouseUp", x2, y2, MouseButtons.Left); eachFrame?.Invoke();
+        ProgramHarness.MoveTo(new Vector2F(x1, y1)); eachFrame?.Invoke();
+        ProgramHarness.Press(new Vector2F(x1, y1)); eachFrame?.Invoke();
+        ProgramHarness.MoveTo(new Vector2F(x2, y2)); eachFrame?.Invoke();
+        ProgramHarness.Release(new Vector2F(x2, y2)); eachFrame?.Invoke();
     }
-    static void Click(BaseObject o) { Drag(o.Bound.Center.x, o.Bound.Center.y, o.Bound.Center.x, o.Bound.Center.y); }
-    static void Key(Keys k, bool down) { Post(down ? "OnKeyDown" : "OnKeyUp", new KeyEventArgs(k)); }
+    static void Click(BaseObject o) { ProgramHarness.Click(o); }
+    static void Key(Keys k, bool down) { if (down) ProgramHarness.KeyDown(k); else ProgramHarness.KeyUp(k); ProgramHarness.Frames(); }
 
     static object Field(object o, string name)
     {
@@ -452,7 +432,6 @@ public class EngineElementsTests
         Start("BaseProcess Ui 11", new[] { "GuiDragValue Drag 20 | Position=100, 100 | Size=20, 200 | EventValueChanged=Dragged | EventDragStop=Dropped",
             "GuiMarkup Info 21 | Position=300, 50 | Size=400, 400 | FontId=5 | JsonId=6",
             "GuiGradientRect Shade 22 | Size=50, 50 | GradientMode=DIAGONAL_1 | Alpha=0", "GuiRotatedFilledRect Spin 23 | Size=40, 40 | Angle=0.5 | Pivot=CENTER" }, UiFiles);
-        Links.Use();
         // A gradient from clear to opaque is still drawn.
         Assert.True((bool)typeof(BaseElement).GetProperty("Renderable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(El<GuiGradientRect>("Shade")));
         Drag(110, 200, 110, 150);
@@ -465,7 +444,8 @@ public class EngineElementsTests
         GuiButton link = El<GuiButton>("InfoLink2");
         Near(210, 20, link.Size);
         Click(link);
-        Assert.Equal("https://example.org/a", Links.Opened);
+        Until(() => File.ReadAllText(ProgramHarness.OpenedLog).Length > 0);
+        Assert.Equal("https://example.org/a\n", File.ReadAllText(ProgramHarness.OpenedLog));
     }
 
     [Fact]
