@@ -42,7 +42,7 @@ public static class ProgramHarness
         sServer = StubServer.Serve(url + "/", serverVersion, TelemetryLog);
         Environment.SetEnvironmentVariable("UQ_SERVER_URL", url);
         Environment.SetEnvironmentVariable("UQ_OPENED_LOG", OpenedLog);
-        string stubBin = Path.GetFullPath(Path.Combine(BinDir, "../../../../stubs/bin"));
+        string stubBin = Path.GetFullPath(Path.Combine(BinDir, "../../../../stubs/opener"));
         if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubBin))
             Environment.SetEnvironmentVariable("PATH", stubBin + ":" + Environment.GetEnvironmentVariable("PATH"));
 
