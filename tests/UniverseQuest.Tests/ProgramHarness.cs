@@ -32,6 +32,12 @@ public static class ProgramHarness
     /// </summary>
     public static void Start(string workDir = null, bool keepUserDir = false, EventHandlerFactory factory = null, string serverVersion = "20210208")
     {
+        // Each start's telemetry worker keeps a pool thread for good, so the pool is kept large
+        // enough for the engine's own tasks; and the previous start's keys go to its own server.
+        ThreadPool.SetMinThreads(64, 64);
+        var queue = NetServices.Get == null ? null : (System.Collections.IList)typeof(NetServices).GetField("mTMQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(NetServices.Get);
+        for (int i = 0; i < 200 && queue?.Count > 0; i++)
+            Thread.Sleep(10);
         sServer?.Close();
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
