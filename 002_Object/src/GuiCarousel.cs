@@ -198,6 +198,9 @@ public class GuiCarousel : PageElement
         mOffs      = 3;
         mItems.Clear();
         mItemIndex = -1;
+        // A page left in full screen must not reopen in it, with taps on the main image ignored.
+        mFullScreen = false;
+        mImages[4].Alpha = mImages[5].Alpha = mFSBkg.Alpha = mFSLeftArrow.Alpha = mFSRightArrow.Alpha = 0;
 
         for (int i = 0; i < 4; i++)
         {
