@@ -1,0 +1,174 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using static ProgramHarness;
+
+/// <summary>
+/// Jobs 2 (missions), 3 (rockets), 4 (tables) and 5 (carousel) on the shipped data, then the rules
+/// they rest on: credit formatting, language fallback, preview sizing and sorting order.
+/// </summary>
+public class TablesTests
+{
+    /// <summary>Starts the game and goes from the main menu to a table page.</summary>
+    static GuiTable OpenTable(string menuButton, string table)
+    {
+        Start();
+        Frames(2);
+        return Go(menuButton, table);
+    }
+
+    /// <summary>Clicks a button or row and waits out the page switch (0.4 s, input locked 0.48 s).</summary>
+    static GuiTable Go(string button, string table = null)
+    {
+        Click(El<BaseElement>(button));
+        Seconds(0.6f);
+        return table == null ? null : El<GuiTable>(table);
+    }
+
+    static string Cell(string table, string key, int row) { return table + "_" + key + "_I" + row; }
+
+    static string Text(string name) { return El<GuiText>(name).Text; }
+
+    static bool Shown(string page) { return El<Page>(page).Visible && El<Page>(page).Alpha == 1; }
+
+    /// <summary>A column's texts from top to bottom as the table shows them.</summary>
+    static string[] Column(string table, string key)
+    {
+        return Core.Get.Processes.SelectMany(p => p.Elements).OfType<GuiText>().Where(t => t.Name.StartsWith(Cell(table, key, 0).TrimEnd('0')))
+            .OrderBy(t => t.PosY).Select(t => t.Text).ToArray();
+    }
+
+    [Fact]
+    public void MissionRowFillsThePreviewLeavingClearsItAndAClickOpensItsDetailPage()
+    {
+        GuiTable table = OpenTable("BtnMissions", "MissionsTable");
+        MoveTo(El<GuiText>(Cell("MissionsTable", "mission", 3)));
+        Assert.Equal("Mission: Apollo 11", Text("MissionPreviewHeader"));
+        Assert.Equal(table.Json.StringForKey(3, "detailEN"), Text("MissionPreviewDetail"));
+        Assert.Equal("[public domain, NASA]", Text("MissionPreviewImageCredit"));
+
+        MoveTo(new Vector2F(300, 400));
+        Assert.Equal(new[] { "", "", "" }, new[] { Text("MissionPreviewHeader"), Text("MissionPreviewDetail"), Text("MissionPreviewImageCredit") });
+
+        Click(El<GuiText>(Cell("MissionsTable", "mission", 3)));
+        Frames();
+        GuiText crew = El<GuiText>("MissionDetailInfoSheet_crew_data");
+        Assert.True(crew.Alpha < 1);
+        Seconds(1.5f);
+        Assert.True(Shown("PageMissionDetail"));
+        Assert.Equal("Mission: Apollo 11", Text("MissionDetailHeader"));
+        Assert.Equal(table.Json.StringForKey(3, "detailEN"), Text("MissionDetailText"));
+        Assert.Equal("Apollo 11 lifts off, 16 July 1969", Text("MissionDetailCarouselDesc1"));
+        Assert.Equal("[public domain, NASA]", Text("MissionDetailCarouselDesc2"));
+        Assert.Equal(new[] { "Crew:", "Armstrong, Collins, Aldrin" }, new[] { Text("MissionDetailInfoSheet_crew_header"), crew.Text });
+        Assert.Equal(1, crew.Alpha);
+        Assert.Equal(El<GuiInfoSheet>("MissionDetailInfoSheet").TextColor, crew.Color);
+        Assert.Equal("Recap: Launched by a Saturn V on 16 July 1969, back on Earth on 24 July 1969.", Text("MissionDetailRecap"));
+
+        Go("MissionDetailBack");
+        Assert.True(Shown("PageMissionsTable"));
+        Assert.False(El<Page>("PageMissionDetail").Visible);
+        // Sputnik 1 has an empty brief: no recap.
+        Go(Cell("MissionsTable", "mission", 0));
+        Assert.Equal("Mission: Sputnik 1", Text("MissionDetailHeader"));
+        Assert.Equal("", Text("MissionDetailRecap"));
+        Assert.False(LoggedError, Log.ToString());
+    }
+
+    [Fact]
+    public void RocketRowOpensItsDetailPageWithTwoSheetsAndTheLaunchesNoteOnlyWithLaunches()
+    {
+        OpenTable("BtnRockets", "RocketsTable");
+        MoveTo(El<GuiText>(Cell("RocketsTable", "rocket", 2)));
+        Assert.Equal("Rocket: Saturn V", Text("RocketPreviewHeader"));
+        Go(Cell("RocketsTable", "rocket", 2));
+        Assert.True(Shown("PageRocketDetail"));
+        Assert.Equal("Rocket: Saturn V", Text("RocketDetailHeader"));
+        Assert.StartsWith("American super heavy-lift rocket", Text("RocketDetailText"));
+        Assert.Equal("Saturn V on its launch pad", Text("RocketDetailCarouselDesc1"));
+        Assert.Equal("13", Text("RocketDetailInfoSheet1_launches_data"));
+        Assert.Equal(new[] { "Height:", "110.6 m" }, new[] { Text("RocketDetailInfoSheet2_height_header"), Text("RocketDetailInfoSheet2_height_data") });
+        Assert.True(El<GuiText>("RocketDetailLaunchesNote").Visible);
+
+        Go("RocketDetailBack");
+        // The Space Launch System had not flown yet: no launches, no note, no launches row.
+        Go(Cell("RocketsTable", "rocket", 3));
+        Assert.Equal("Rocket: Space Launch System", Text("RocketDetailHeader"));
+        Assert.False(El<GuiText>("RocketDetailLaunchesNote").Visible);
+        Assert.Null(El<GuiText>("RocketDetailInfoSheet1_launches_data"));
+
+        Go("RocketDetailBack");
+        Go("RocketsBack");
+        Assert.True(Shown("PageMainMenu"));
+        Assert.False(LoggedError, Log.ToString());
+    }
+
+    [Fact]
+    public void HeaderClickSortsASecondReversesTheArrowFollowsAndTheLongTableScrolls()
+    {
+        GuiTable table = OpenTable("BtnMissions", "MissionsTable");
+        GuiButton header = El<GuiButton>("MissionsTable_mission");
+        GuiFilledRect arrow = El<GuiFilledRect>("MissionsTableSortingArrow");
+        string[] byName = { "Apollo 11", "Apollo 13", "Apollo 8", "Hubble Space Telescope", "Mars Pathfinder", "Sputnik 1", "Vostok 1", "Voyager 1" };
+
+        Click(header);
+        Assert.Equal(byName, Column("MissionsTable", "mission"));
+        Assert.True(header.Bound.ContainsPoint(arrow.Bound.Center));
+        Assert.False(arrow.FlipV);
+        Click(header);
+        Assert.Equal(byName.Reverse(), Column("MissionsTable", "mission"));
+        Assert.True(arrow.FlipV);
+
+        // The bottom row starts faded out below the area; a drag upwards brings it in.
+        GuiText last = El<GuiText>(Cell("MissionsTable", "mission", 3));
+        Assert.Equal(0, last.FinalAlpha);
+        Vector2F from = new Vector2F(300, 200);
+        Press(from);
+        for (int y = 190; y >= 100; y -= 10) MoveTo(new Vector2F(300, y));
+        Release(new Vector2F(300, 100));
+        Seconds(0.5f);
+        Assert.True(El<GuiScrollArea>("MissionsTableScrollArea").ScrollOffsetY < 0);
+        Assert.True(last.FinalAlpha > 0);
+        Assert.False(LoggedError, Log.ToString());
+    }
+
+    [Fact]
+    public void CarouselArrowsMoveBetweenImagesAndAnImageOpensFullScreenAndCloses()
+    {
+        OpenTable("BtnMissions", "MissionsTable");
+        Go(Cell("MissionsTable", "mission", 3));
+        GuiFilledRect bkg = El<GuiFilledRect>("MissionDetailCarouselFSBkg");
+        Vector2F main = El<GuiFilledRect>("MissionDetailCarouselImg1").Bound.Center;
+
+        Click(El<GuiFilledRect>("MissionDetailCarouselImg2"));
+        Seconds(0.5f);
+        Assert.Equal("The lunar module Eagle", Text("MissionDetailCarouselDesc1"));
+        Click(main);
+        Seconds(0.5f);
+        Assert.Equal(0.85f, bkg.Alpha, 3);
+        Click(El<GuiFilledRect>("MissionDetailCarouselFSRightArrow"));
+        Seconds(0.5f);
+        Assert.Equal("Armstrong, Collins and Aldrin", Text("MissionDetailCarouselDesc1"));
+        Assert.Equal("[Credit: NASA]", Text("MissionDetailCarouselDesc2"));
+        Click(El<GuiFilledRect>("MissionDetailCarouselFSLeftArrow"));
+        Seconds(0.5f);
+        Assert.Equal("The lunar module Eagle", Text("MissionDetailCarouselDesc1"));
+
+        KeyDown(Keys.Back);
+        Frames();
+        KeyUp(Keys.Back);
+        Seconds(0.5f);
+        Assert.Equal(0, bkg.Alpha);
+
+        // Left in full screen, the carousel opens plain on the next detail page and still opens.
+        Click(main);
+        Seconds(0.5f);
+        Go("MissionDetailBack");
+        Go(Cell("MissionsTable", "mission", 4));
+        Assert.Equal(0, bkg.Alpha);
+        Click(main);
+        Seconds(0.5f);
+        Assert.Equal(0.85f, bkg.Alpha, 3);
+        Assert.False(LoggedError, Log.ToString());
+    }
+}
