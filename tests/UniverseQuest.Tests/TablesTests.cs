@@ -171,4 +171,68 @@ public class TablesTests
         Assert.Equal(0.85f, bkg.Alpha, 3);
         Assert.False(LoggedError, Log.ToString());
     }
+
+    [Fact]
+    public void PreviewCreditGetsItsPrefixLicenseAndBracketsAndIsEmptyWithoutATextFile()
+    {
+        OpenTable("BtnRockets", "RocketsTable");
+        // Falcon Heavy "SpaceX || CC0 1.0", N1 without a .txt, Saturn V "public domain, NASA", Space Shuttle "NASA".
+        int[] rows = { 0, 1, 2, 4 };
+        string[] credits = { "[Credit: SpaceX, License: CC0 1.0]", "", "[public domain, NASA]", "[Credit: NASA]" };
+        for (int i = 0; i < rows.Length; i++)
+        {
+            MoveTo(El<GuiText>(Cell("RocketsTable", "rocket", rows[i])));
+            Assert.Equal(credits[i], Text("RocketPreviewImageCredit"));
+        }
+    }
+
+    [Fact]
+    public void InFrenchARowWithoutFrenchDetailOrBriefShowsTheEnglishOnes()
+    {
+        Start();
+        Frames(2);
+        Click(El<GuiButton>("BtnLangFR"));
+        Frames(2);
+        GuiTable table = Go("BtnMissions", "MissionsTable");
+        MoveTo(El<GuiText>(Cell("MissionsTable", "mission", 1)));
+        Assert.Equal(table.Json.StringForKey(1, "detailFR"), Text("MissionPreviewDetail"));
+
+        // Apollo 8 has only detailEN and briefEN.
+        Go(Cell("MissionsTable", "mission", 2));
+        Assert.Equal(table.Json.StringForKey(2, "detailEN"), Text("MissionDetailText"));
+        Assert.Equal("Résumé: " + table.Json.StringForKey(2, "briefEN"), Text("MissionDetailRecap"));
+    }
+
+    [Fact]
+    public void PreviewImageIs160WideAbove4To3Else120Tall()
+    {
+        OpenTable("BtnMissions", "MissionsTable");
+        // Rows: Sputnik 1 (48x48), Vostok 1 (48x64), Apollo 8 (64x32), Voyager 1 (64x40).
+        float[,] sizes = { { 0, 120, 120 }, { 1, 90, 120 }, { 2, 160, 80 }, { 5, 160, 100 } };
+        for (int i = 0; i < sizes.GetLength(0); i++)
+        {
+            MoveTo(El<GuiText>(Cell("MissionsTable", "mission", (int)sizes[i, 0])));
+            Vector2F size = El<GuiFilledRect>("MissionPreviewImage").Size;
+            Assert.Equal(new[] { sizes[i, 1], sizes[i, 2] }, new[] { size.x, size.y }.Select(v => (float)System.Math.Round(v, 3)));
+        }
+    }
+
+    [Fact]
+    public void SortingPutsNumbersInValueOrderEmptyFirstTiesInFileOrderAndTheJsonColumnRestoresIt()
+    {
+        OpenTable("BtnRockets", "RocketsTable");
+        Click(El<GuiButton>("RocketsTable_launches"));
+        Assert.Equal(new[] { "", "3", "4", "13", "135" }, Column("RocketsTable", "launches"));
+        Assert.Equal(new[] { "Space Launch System", "Falcon Heavy", "N1", "Saturn V", "Space Shuttle" }, Column("RocketsTable", "rocket"));
+
+        Go("RocketsBack");
+        GuiTable table = Go("BtnMissions", "MissionsTable");
+        Click(El<GuiButton>("MissionsTable_agency"));
+        Assert.Equal(new[] { "Apollo 8", "Apollo 11", "Apollo 13", "Voyager 1", "Mars Pathfinder", "Hubble Space Telescope", "Sputnik 1", "Vostok 1" },
+            Column("MissionsTable", "mission"));
+        // The table's JSON is in year order (JsonSortColIdx 1): a click on year gives the file's order.
+        Click(El<GuiButton>("MissionsTable_year"));
+        Assert.Equal(Enumerable.Range(0, table.Json.Count).Select(i => table.Json.StringForKey(i, "mission")), Column("MissionsTable", "mission"));
+        Assert.False(El<GuiFilledRect>("MissionsTableSortingArrow").FlipV);
+    }
 }
