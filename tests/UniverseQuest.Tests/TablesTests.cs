@@ -106,7 +106,7 @@ public class TablesTests
     [Fact]
     public void HeaderClickSortsASecondReversesTheArrowFollowsAndTheLongTableScrolls()
     {
-        GuiTable table = OpenTable("BtnMissions", "MissionsTable");
+        OpenTable("BtnMissions", "MissionsTable");
         GuiButton header = El<GuiButton>("MissionsTable_mission");
         GuiFilledRect arrow = El<GuiFilledRect>("MissionsTableSortingArrow");
         string[] byName = { "Apollo 11", "Apollo 13", "Apollo 8", "Hubble Space Telescope", "Mars Pathfinder", "Sputnik 1", "Vostok 1", "Voyager 1" };
@@ -122,8 +122,7 @@ public class TablesTests
         // The bottom row starts faded out below the area; a drag upwards brings it in.
         GuiText last = El<GuiText>(Cell("MissionsTable", "mission", 3));
         Assert.Equal(0, last.FinalAlpha);
-        Vector2F from = new Vector2F(300, 200);
-        Press(from);
+        Press(new Vector2F(300, 200));
         for (int y = 190; y >= 100; y -= 10) MoveTo(new Vector2F(300, y));
         Release(new Vector2F(300, 100));
         Seconds(0.5f);
