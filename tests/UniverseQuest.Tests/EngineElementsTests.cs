@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using static ProgramHarness;
 
 /// <summary>
 /// Engine jobs 14 to 20 (animation and timers, sound, RT scene, collision, other elements, profiler,
@@ -58,12 +59,10 @@ public class EngineElementsTests
     /// <summary>Runs frames until done holds (at most 5 s), then 0.1 s more, past the input lock a switch leaves.</summary>
     static void Until(Func<bool> done)
     {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.ElapsedMilliseconds < 5000) ProgramHarness.Seconds(0.01f);
+        ProgramHarness.Until(done);
         ProgramHarness.Seconds(0.1f);
     }
 
-    static T El<T>(string name) where T : BaseElement { return ProgramHarness.El<T>(name); }
 
     static void Drag(float x1, float y1, float x2, float y2, Action eachFrame = null)
     {
@@ -72,7 +71,6 @@ public class EngineElementsTests
         ProgramHarness.MoveTo(new Vector2F(x2, y2)); eachFrame?.Invoke();
         ProgramHarness.Release(new Vector2F(x2, y2)); eachFrame?.Invoke();
     }
-    static void Click(BaseObject o) { ProgramHarness.Click(o); }
     static void Key(Keys k, bool down) { if (down) ProgramHarness.KeyDown(k); else ProgramHarness.KeyUp(k); ProgramHarness.Frames(); }
 
     static object Field(object o, string name)

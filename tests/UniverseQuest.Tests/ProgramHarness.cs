@@ -105,6 +105,14 @@ public static class ProgramHarness
         }
     }
 
+    /// <summary>Runs frames until done holds, for at most five seconds.</summary>
+    public static void Until(Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.ElapsedMilliseconds < 5000)
+            Seconds(0.01f);
+    }
+
     public static Form Window => (Form)typeof(CorePC).GetField("mForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CorePC.Get);
 
     /// <summary>Window pixel of a canvas point, as Core maps the canvas into the window.</summary>

@@ -9,15 +9,13 @@ public class UpdateTelemetryTests
     static void WaitForVersionAnswer()
     {
         FieldInfo buffer = typeof(UniverseQuest).GetField("mServerVersion", BindingFlags.NonPublic | BindingFlags.Instance);
-        for (int i = 0; i < 500 && buffer.GetValue(UniverseQuest.Get) != null; i++)
-            ProgramHarness.Seconds(0.01f);
+        ProgramHarness.Until(() => buffer.GetValue(UniverseQuest.Get) == null);
         Assert.Null(buffer.GetValue(UniverseQuest.Get));
     }
 
     static string[] Lines(string file, string expected)
     {
-        for (int i = 0; i < 500 && !File.ReadAllText(file).Contains(expected); i++)
-            ProgramHarness.Seconds(0.01f);
+        ProgramHarness.Until(() => File.ReadAllText(file).Contains(expected));
         return File.ReadAllLines(file);
     }
 
