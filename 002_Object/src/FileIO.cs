@@ -47,7 +47,7 @@ public class FileIO
 	{
 		// Check for encoded file
 		string	ePath = EPath( path );
-		if (FileExists( ePath ) == false)
+		if (FileExists( ePath, userStorage ) == false)
 			return OpenFileInternal( path, text, false, userStorage );
 
 		// Found encoded file
@@ -202,14 +202,14 @@ public class FileIO
 	{
 		// Check ePath first, else fall back to path
 		string	ePath = EPath( path );
-		return DeleteFileInternal( FileExists( ePath ) ? ePath : path, userStorage );
+		return DeleteFileInternal( FileExists( ePath, userStorage ) ? ePath : path, userStorage );
 	}
 
 	public bool DeleteDirectory( string path, bool userStorage ) 
 	{
 		// Check ePath first, else fall back to path
 		string	ePath = EPath( path );
-		return DeleteDirectoryInternal( DirectoryExists( ePath ) ? ePath : path, userStorage );
+		return DeleteDirectoryInternal( DirectoryExists( ePath, userStorage ) ? ePath : path, userStorage );
 	}
 
 	/// <summary>
@@ -255,9 +255,9 @@ public class FileIO
 		}
 	}
 
-	protected virtual bool FileExists( string path ) { return false; } 
+	protected virtual bool FileExists( string path, bool userStorage = false ) { return false; } 
 
-	protected virtual bool DirectoryExists( string path ) { return false; }
+	protected virtual bool DirectoryExists( string path, bool userStorage = false ) { return false; }
 
 	protected virtual void CreateDirectoryIfNeeded( string path, bool userStorage ) {
 	}

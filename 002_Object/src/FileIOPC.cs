@@ -16,8 +16,8 @@ internal class FileIOPC : FileIO
         return (pattern == null) ? Directory.GetFiles(path) : Directory.GetFiles(path, pattern);
     }
 
-    protected override bool FileExists(string path) { return File.Exists(LocalPath(path, false)); }
-    protected override bool DirectoryExists(string path) { return Directory.Exists(LocalPath(path, false)); }
+    protected override bool FileExists(string path, bool userStorage = false) { return File.Exists(LocalPath(path, userStorage)); }
+    protected override bool DirectoryExists(string path, bool userStorage = false) { return Directory.Exists(LocalPath(path, userStorage)); }
 
     private string LocalPath(string path, bool userStorage)
     {

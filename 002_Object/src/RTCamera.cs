@@ -20,7 +20,7 @@ public class RTCamera
 
     private V3FAnim mPosAnimator = new V3FAnim();
 
-    private Vector3F mGTPos = Vector3F.Zero; // Game targeted position
+    private Vector3F mGTPos = DEFAULT_POS; // Game targeted position
 
     // Game mode, targeting a position
     public void GameSet(Vector3F pos, Vector3F rot)

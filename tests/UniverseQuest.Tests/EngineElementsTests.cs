@@ -332,10 +332,14 @@ public class EngineElementsTests
         Assert.All(new object[] { block, lamp }, e => Assert.True((bool)Field(e, "mDirty")));
         ProgramHarness.Frames();
         Assert.All(new object[] { block, lamp }, e => Assert.False((bool)Field(e, "mDirty")));
+        // An unmoved camera stays where it starts; an animated one stays where its animation ends.
+        ProgramHarness.Seconds(0.5f);
+        Assert.Equal(RTCamera.DEFAULT_POS, scene.Camera.Pos);
         var to = new Vector3F(10, 20, -300);
         scene.Camera.AnimPos(to, 0.3f, 0, 1);
         Assert.True(scene.Camera.Animating);
         Until(() => !scene.Camera.Animating);
+        ProgramHarness.Seconds(0.5f);
         Assert.Equal(to, scene.Camera.Pos);
 
         foreach (BaseElement e in all) scene.RemoveElement(e);

@@ -191,6 +191,12 @@ public class EngineStateScriptLocFileTests
         Assert.True(json.Save("t.json"));
         var back = new JsonReadWrite("t.json", false);
         Assert.Equal(new object[] { "v", 3 }, new object[] { back.StringForKey(0, "k"), back.IntForKey(0, "n") });
+        // An encoded file in user storage is found again.
+        var scores = new JsonReadWrite("scores.json", true);
+        scores.NewDictionary();
+        scores.SetValueForKey(0, "k", "v");
+        scores.Save("scores.json");
+        Assert.Equal("v", new JsonReadWrite("scores.json", true).StringForKey(0, "k"));
     }
 
     [Fact]
