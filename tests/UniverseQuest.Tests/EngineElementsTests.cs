@@ -176,14 +176,13 @@ public class EngineElementsTests
     {
         Start(Utils, Pages);
         Page b = El<Page>("PgB");
-        float t0 = SystemTime.Time;
-        b.FadeIn(0.4f);
+        b.FadeIn(1f);
+        Seconds(0.6f);
         Click(El<GuiButton>("Go"));
-        // Input stays locked for 1.1 times the fade, as counted in engine time.
-        if (SystemTime.Time - t0 < 0.43f) Assert.Empty(Recorder.Events);
+        // Input stays locked past half the fade, and for 1.1 times the fade in engine time.
+        Assert.Empty(Recorder.Events);
         Until(() => b.Alpha == 1);
-        Recorder.Events.Clear();
-        Assert.Equal(1, b.Alpha);
+        Seconds(0.15f);
         Click(El<GuiButton>("Go"));
         Assert.Equal(new[] { "Go" }, Recorder.Events);
     }
@@ -271,13 +270,15 @@ public class EngineElementsTests
             var beep = Core.Get.GetResource<SoundResource>("Beep");
             Assert.True(beep.Ok);
             Assert.False(Core.Get.GetResource<SoundResource>("Gone").Ok);
+            // A volume outside 0 to 1 is ignored.
             SoundSystem.Get.SetVolume(0.5f);
+            SoundSystem.Get.SetVolume(2f);
+            Assert.Equal(0.5f, (float)Field(SoundSystem.Get, "mVolume"));
             El<SoundPlayer>("Player").SoundId = new Ref(beep);
             Assert.Equal(SystemTime.Time, (float)Field(beep.Sound, "mLastTimePlayed"));
 
             MusicPlayer.Get.AddSong("a.ogg", "A");
             MusicPlayer.Get.AddSong("b.ogg", "B");
-            MusicPlayer.Get.SetVolume(0.7f);
             string first = NextSong(), second = NextSong();
             Assert.Contains(first, new[] { "A", "B" });
             Assert.Contains(second, new[] { "A", "B" });
@@ -433,9 +434,16 @@ public class EngineElementsTests
     {
         Start("BaseProcess Ui 11", new[] { "GuiDragValue Drag 20 | Position=100, 100 | Size=20, 200 | EventValueChanged=Dragged | EventDragStop=Dropped",
             "GuiMarkup Info 21 | Position=300, 50 | Size=400, 400 | FontId=5 | JsonId=6",
-            "GuiGradientRect Shade 22 | Size=50, 50 | GradientMode=DIAGONAL_1 | Alpha=0", "GuiRotatedFilledRect Spin 23 | Size=40, 40 | Angle=0.5 | Pivot=CENTER" }, UiFiles);
+            "GuiGradientRect Shade 22 | Size=50, 50 | GradientMode=DIAGONAL_1 | Alpha=0", "GuiRotatedFilledRect Spin 23 | Position=600, 400 | Size=40, 20 | Angle=90 | Pivot=CENTER" }, UiFiles);
         // A gradient from clear to opaque is still drawn.
         Assert.True((bool)typeof(BaseElement).GetProperty("Renderable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(El<GuiGradientRect>("Shade")));
+        // A quarter turn about its centre stands the 40x20 rect 20 wide and 40 tall.
+        GuiRotatedFilledRect spin = El<GuiRotatedFilledRect>("Spin");
+        object[] corners = { spin.VisualBound.UpLeft, spin.Size, spin.Angle, spin.Pivot, null, null, null, null };
+        typeof(Canvas).GetMethod("RotateRect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Canvas.Get, corners);
+        Vector2F ul = (Vector2F)corners[4], dr = (Vector2F)corners[7];
+        Near(600, 400, (ul + dr) * 0.5f);
+        Near(20, 40, new Vector2F(Math.Abs(ul.x - dr.x), Math.Abs(ul.y - dr.y)));
         Drag(110, 200, 110, 150);
         Assert.InRange(El<GuiDragValue>("Drag").CurValue, 0.74f, 0.76f);
         Assert.Contains("Dragged", Recorder.Events);

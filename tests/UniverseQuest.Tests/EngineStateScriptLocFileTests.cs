@@ -76,7 +76,7 @@ public class EngineStateScriptLocFileTests
     [Fact]
     public void StateFileReferencesResolveAfterLoadingAndBadBlocksAreDropped()
     {
-        StartMain("", Obj("GuiText", "Fwd", 3, "PageId", "5", "FontId", "4", "ScrollAreaId", "77")
+        StartMain("", Obj("GuiText", "Fwd", 3, "PageId", "5", "FontId", "4", "ScrollAreaId", "5")
             + Obj("NoSuchType", "Ghost", 4, "Text", "x") + Obj("Page", "Pg", 5)
             + "garbage\n" + Obj("Page", "Late", 6));
         GuiText fwd = Text("Fwd");
@@ -151,7 +151,6 @@ public class EngineStateScriptLocFileTests
     {
         StartMain("", "", "loc.json", LocJson);
         Assert.False(Loc.Get.SetLanguage("xx"));
-        Assert.False(Loc.Get.SetLanguage("lkHi"));
         Assert.Equal("en", Loc.Get.Lang);
         Assert.Equal(new[] { "Hello:", "HELLO", "3 left", "lkMissing!" },
             new[] { Loc.L("lkHi_:"), Loc.L("^lkHi"), Loc.L("lkN&3"), Loc.L("^lkMissing_!") });

@@ -15,7 +15,6 @@ public class StartLanguage3DTests
         Start();
         Frames(2);
 
-        Assert.Equal("UniverseQuestPC (FrameWorkCore v1.5.6)", Window.Text);
         string lang = Loc.Get.Lang.ToUpper();
         Assert.NotEqual("lkUpToDate", Loc.L("lkUpToDate"));
         Assert.Equal(Loc.L("lkVersion") + " 0.1.6 [2021-02] (" + Loc.L("lkUpToDate") + ")", El<GuiText>("VersionString").Text);

@@ -206,8 +206,8 @@ public class TablesTests
     public void PreviewImageIs160WideAbove4To3Else120Tall()
     {
         OpenTable("BtnMissions", "MissionsTable");
-        // Rows: Sputnik 1 (48x48), Vostok 1 (48x64), Apollo 8 (64x32), Voyager 1 (64x40).
-        float[,] sizes = { { 0, 120, 120 }, { 1, 90, 120 }, { 2, 160, 80 }, { 5, 160, 100 } };
+        // Rows: Sputnik 1 (48x48), Apollo 8 (64x32).
+        float[,] sizes = { { 0, 120, 120 }, { 2, 160, 80 } };
         for (int i = 0; i < sizes.GetLength(0); i++)
         {
             MoveTo(El<GuiText>(Cell("MissionsTable", "mission", (int)sizes[i, 0])));

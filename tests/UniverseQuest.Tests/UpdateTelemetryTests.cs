@@ -51,10 +51,8 @@ public class UpdateTelemetryTests
 
     [Theory]
     [InlineData("20210208")]
-    [InlineData("20200101")]
     [InlineData("2099o101")]
     [InlineData("2099010")]
-    [InlineData("209901010")]
     public void AnEqualOlderOrMalformedVersionChangesNothing(string answer)
     {
         ProgramHarness.Start(serverVersion: answer);

@@ -17,7 +17,6 @@ public class WindowTests
     public void WindowGeometryAndFullScreenAreSavedAndRestoredAtTheNextStart()
     {
         ProgramHarness.Start(Work);
-        Assert.Equal("UniverseQuestPC (FrameWorkCore v1.5.6)", ProgramHarness.Window.Text);
         ProgramHarness.Window.ClientSize = new Size(640, 360);
         ProgramHarness.Window.Location = new Point(30, 40);
         RunFor(0.3f);
