@@ -73,16 +73,6 @@ public class EngineElementsTests
     }
     static void Key(Keys k, bool down) { if (down) ProgramHarness.KeyDown(k); else ProgramHarness.KeyUp(k); ProgramHarness.Frames(); }
 
-    static object Field(object o, string name)
-    {
-        for (Type t = o.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
-            if (f != null) return f.GetValue(o);
-        }
-        return null;
-    }
-
     static void Near(float x, float y, Vector2F v, float tolerance = 0.01f)
     {
         Assert.InRange(v.x, x - tolerance, x + tolerance);

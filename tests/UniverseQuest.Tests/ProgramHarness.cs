@@ -35,7 +35,7 @@ public static class ProgramHarness
         // Each start's telemetry worker keeps a pool thread for good, so the pool is kept large
         // enough for the engine's own tasks; and the previous start's keys go to its own server.
         ThreadPool.SetMinThreads(64, 64);
-        var queue = NetServices.Get == null ? null : (System.Collections.IList)typeof(NetServices).GetField("mTMQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(NetServices.Get);
+        var queue = NetServices.Get == null ? null : (System.Collections.IList)Field(NetServices.Get, "mTMQueue");
         for (int i = 0; i < 200 && queue?.Count > 0; i++)
             Thread.Sleep(10);
         sServer?.Close();
@@ -113,7 +113,18 @@ public static class ProgramHarness
             Seconds(0.01f);
     }
 
-    public static Form Window => (Form)typeof(CorePC).GetField("mForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CorePC.Get);
+    public static Form Window => (Form)Field(CorePC.Get, "mForm");
+
+    /// <summary>A private field of the object, looked up through its base types.</summary>
+    public static object Field(object o, string name)
+    {
+        for (Type t = o.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+            if (f != null) return f.GetValue(o);
+        }
+        return null;
+    }
 
     /// <summary>Window pixel of a canvas point, as Core maps the canvas into the window.</summary>
     public static System.Drawing.Point ToWindow(Vector2F canvas)

@@ -94,6 +94,6 @@ public class StartLanguage3DTests
 
     static Vector3F Camera(FW3DScene scene, string field)
     {
-        return (Vector3F)typeof(FW3DScene).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene);
+        return (Vector3F)Field(scene, field);
     }
 }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 public class UpdateTelemetryTests
@@ -8,9 +7,8 @@ public class UpdateTelemetryTests
     // UniverseQuest's loop nulls the version buffer once it has handled the server's answer.
     static void WaitForVersionAnswer()
     {
-        FieldInfo buffer = typeof(UniverseQuest).GetField("mServerVersion", BindingFlags.NonPublic | BindingFlags.Instance);
-        ProgramHarness.Until(() => buffer.GetValue(UniverseQuest.Get) == null);
-        Assert.Null(buffer.GetValue(UniverseQuest.Get));
+        ProgramHarness.Until(() => ProgramHarness.Field(UniverseQuest.Get, "mServerVersion") == null);
+        Assert.Null(ProgramHarness.Field(UniverseQuest.Get, "mServerVersion"));
     }
 
     static string[] Lines(string file, string expected)
@@ -46,7 +44,7 @@ public class UpdateTelemetryTests
         ProgramHarness.Seconds(1.2f);
         ProgramHarness.Click(ProgramHarness.El<GuiButton>("YesNoDialogYesButton"));
         Assert.Equal(new[] { "https://apps.example/universequest" }, Lines(ProgramHarness.OpenedLog, "universequest"));
-        Assert.True((bool)typeof(CorePC).GetField("mBreakLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CorePC.Get));
+        Assert.True((bool)ProgramHarness.Field(CorePC.Get, "mBreakLoop"));
     }
 
     [Theory]
