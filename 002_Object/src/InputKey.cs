@@ -18,7 +18,7 @@ public enum InputKey
     Accent, Minus, Equals, LBracket, RBracket, Semicolon, Quote, Backslash, Comma, Period, Slash,
     Tilda = Accent, OpenSquareBracket = LBracket, ClosedSquareBracket = RBracket, Dot = Period,
 
-    Space, Escape, Backspace, Tab, Enter, CapsLock, Shift, Ctrl,
+    Space = Slash + 1, Escape, Backspace, Tab, Enter, CapsLock, Shift, Ctrl,
     Up, Left, Down, Right, Insert, Delete, Home, End, PgUp, PgDown,
 
     _KeyCount

@@ -111,6 +111,7 @@ public class KeyChars {
 		sShiftedChars[(int)InputKey.Comma] = '<';
 		sShiftedChars[(int)InputKey.Dot] = '>';
 		sShiftedChars[(int)InputKey.Slash] = '?';
+		sShiftedChars[(int)InputKey.Space] = ' ';
 	}
 
 	public static string GetChar(InputKey keyCode, bool shift, bool caps) {
@@ -131,7 +132,6 @@ public class KeyChars {
 			// with '1' still gives '1'.
 			shift = ((c >= 'a') && (c <= 'z')) && (caps) ? ! shift : shift;
 			c = (shift) ? s : c;
-			// Space has no shifted entry, so shift with space yields an empty string.
 			res = (c != 0) ? c.ToString() : res;
 		}
 		return res;

@@ -10,12 +10,14 @@ public class BuildRulesTests
     }
 
     [Theory]
-    [InlineData(System.Windows.Forms.Keys.D7, "7")]
-    public void AKeyPressedOnTheWindowTypesItsCharacter(System.Windows.Forms.Keys key, string typed)
+    [InlineData(System.Windows.Forms.Keys.D7, false, "7")]
+    [InlineData(System.Windows.Forms.Keys.OemQuestion, false, "/")]
+    [InlineData(System.Windows.Forms.Keys.Space, true, " ")]
+    public void AKeyPressedOnTheWindowTypesItsCharacter(System.Windows.Forms.Keys key, bool shift, string typed)
     {
         ProgramHarness.Start(ProgramHarness.WorkDir());
         ProgramHarness.KeyDown(key);
         ProgramHarness.Frames();
-        Assert.Equal(typed, KeyChars.GetChar(Input.Get.GetFirstPressedKey(), false, false));
+        Assert.Equal(typed, KeyChars.GetChar(Input.Get.GetFirstPressedKey(), shift, false));
     }
 }
