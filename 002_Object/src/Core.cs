@@ -246,8 +246,8 @@ public class Core
         if (IsRuntime)
         {
             // mProcesses is sorted by descending priority, so higher-priority processes update
-            // first.
-            foreach (var process in mProcesses)
+            // first. The copy lets a Loop add or remove processes.
+            foreach (var process in Processes)
             {
                 if (!process.Paused)
                     process.Loop();

@@ -156,10 +156,12 @@ public class FileIO
 			return null;
 		StringBuilder	builder = new StringBuilder();
 		string			line = ReadLine( handle );
-		// Line breaks are dropped: lines are joined with no separator.
+		// Lines are joined with '\n'; the last line gets none.
 		while (line != null) {
 			builder.Append( line );
 			line = ReadLine( handle );
+			if (line != null)
+				builder.Append( '\n' );
 		}
 		CloseFile( handle );
 		return builder.ToString();

@@ -13,6 +13,7 @@ public class EngineStateScriptLocFileTests
         public override void ScriptCallback(string name, BaseObject sender, string[] parameters)
         {
             Calls.Add(name + "(" + (parameters == null ? "" : string.Join(" ", parameters)) + ")" + sender.Name);
+            if (name == "Spawn") new BaseProcess();
         }
     }
 
@@ -94,13 +95,15 @@ public class EngineStateScriptLocFileTests
     {
         StartMain(Obj("ScriptResource", "Script", 6, "File", "Script.txt"),
             Obj("GuiButton", "Btn", 3, "EventClick", "Go") + Obj("GuiText", "Label", 4, "PosX", "7"),
-            "Script.txt", "^ a comment\n@Go\n#Label.Text=$clicked\n#Btn.PosY=#Label.PosX\n*Move(Label 42)\n>Done(a b)\n%\n\n"
+            "Script.txt", "^ a comment\n@Go\n#Label.Text=$clicked\n#Btn.PosY=#Label.PosX\n*Move(Label 42)\n>Done(a b)\n>Spawn()\n%\n\n"
                 + "@Move(:obj :y)\n#:obj.PosY=$:y\n%\n");
         GuiButton btn = ProgramHarness.El<GuiButton>("Btn");
-        EventHandler.Get.Event(btn.EventClick, btn);
+        // Clicked, the event runs inside the frame's process loop, where the callback adds a process.
+        ProgramHarness.Click(btn);
+        Assert.Equal(2, Core.Get.Processes.Length);
         Assert.Equal("clicked", Text("Label").Text);
         Assert.Equal(new[] { 7f, 42f }, new[] { btn.PosY, Text("Label").PosY });
-        Assert.Equal(new[] { "Done(a b)Btn" }, RecordingHandler.Calls);
+        Assert.Equal(new[] { "Done(a b)Btn", "Spawn()Btn" }, RecordingHandler.Calls);
         Assert.False(ProgramHarness.LoggedError);
     }
 
@@ -170,7 +173,7 @@ public class EngineStateScriptLocFileTests
         io.WriteTextFile("d/a.txt", false, false, "one\ntwo");
         io.WriteTextFile("u.txt", true, false, "user");
         io.WriteBinaryFile("d/b.bin", new byte[] { 1, 2, 250 });
-        Assert.Equal(new[] { "onetwo", "user" }, new[] { io.ReadTextFile("d/a.txt", false), io.ReadTextFile("u.txt", true) });
+        Assert.Equal(new[] { "one\ntwo", "user" }, new[] { io.ReadTextFile("d/a.txt", false), io.ReadTextFile("u.txt", true) });
         Assert.True(File.Exists(Path.Combine(ProgramHarness.UserDir, "UniverseQuest", "u.txt")));
 
         io.DirectoryEAuto("d");
@@ -180,7 +183,7 @@ public class EngineStateScriptLocFileTests
         Assert.Empty(encoded.Intersect(plain));
         // With the plain files gone, the plain names read the encoded copies back.
         Directory.Delete(Path.Combine(dir, "d"), true);
-        Assert.Equal("onetwo", io.ReadTextFile("d/a.txt", false));
+        Assert.Equal("one\ntwo", io.ReadTextFile("d/a.txt", false));
         Assert.Equal(new byte[] { 1, 2, 250 }, io.ReadBinaryFile("d/b.bin"));
 
         var json = new JsonReadWrite("t.json", false);
