@@ -157,7 +157,7 @@ public class GuiCarousel : PageElement
 
         // The arrows sit 4 units inside the left and right edges; the left one reuses the same
         // texture flipped horizontally.
-        mFSLeftArrow.Position = new Vector2F(4, 0.5f * Bound.maxY);
+        mFSLeftArrow.Position = new Vector2F(Bound.minX + 4, 0.5f * Bound.maxY);
         mFSLeftArrow.Size = new Vector2F(32, 64);
         mFSLeftArrow.FlipH = true;
 
@@ -177,8 +177,8 @@ public class GuiCarousel : PageElement
     // Scale to fit image to full screen.
     private Vector2F AspectFS()
     {
-        // Unlike AspectC there is no null check, so the main slot's texture must be loaded.
-        float a = mImages[mMain].Texture.Texture.AspectRatio;
+        // As in AspectC, a texture that is not loaded counts as square.
+        float a = mImages[mMain].Texture.Texture != null ? mImages[mMain].Texture.Texture.AspectRatio : 1.0f;
         Vector2F s = new Vector2F(SizeX, Bound.maxY - 30);
         s.y = (s.y * a) > s.x ? s.x / a : s.y;
         s.x = s.y * a;

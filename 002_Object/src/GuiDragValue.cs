@@ -33,7 +33,7 @@ public class GuiDragValue : GuiElement
         {
             // Value is measured from the bottom edge, so the bottom gives 0 and the top gives 1
             // before clamping.
-            float value = (Bound.maxY - Core.Get.CanvasCursorPos.y) / Bound.Height;
+            float value = (VisualBound.maxY - Core.Get.CanvasCursorPos.y) / Bound.Height;
             value = value < mMinValue ? mMinValue : value > mMaxValue ? mMaxValue : value;
             if (value != mCurValue)
             {
@@ -62,7 +62,7 @@ public class GuiDragValue : GuiElement
         ComputeDraggerBound();
         Bound darkerBound = new Bound(new Vector2F(FinalPosition.x, mDraggerBound.DownLeft.y), FinalPosition + Size);
         // The filled part below the dragger gets darker with the value, up to 0.8 alpha at 1.
-        Canvas.Get.DrawFilledRect(darkerBound, Color, mCurValue * 0.8f);
+        Canvas.Get.DrawFilledRect(darkerBound, Color, mCurValue * 0.8f * FinalAlpha);
         Canvas.Get.DrawRect(FinalPosition, Size, Color, FinalAlpha);
         Canvas.Get.DrawFilledRect(mDraggerBound, DraggerColor, FinalAlpha);
     }

@@ -51,6 +51,8 @@ public class GuiInfoSheet : PageElement
 
     protected internal override void RunTimeInit() // From IGuiElement.
     {
+        if (!RenderBound)
+            return;
         GuiRect guiRect = new GuiRect { Name = Name + "_bound",
                                         Position = Bound.UpLeft,
                                         Size = Size,

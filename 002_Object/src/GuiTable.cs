@@ -19,7 +19,7 @@ public class GuiTable : GuiJsonData
     public float FooterSpace { get; set; }
 
     // overrides
-    protected override bool CanLoop { get { return mHoverItems.Count > 0; } }
+    protected override bool CanLoop { get { return mHoverItems.Count > 0 || mClickItems.Count > 0; } }
     /// <summary>
     /// Clears the previous setup first; a null callback or columns without matching cells leave the
     /// lambda null, so DoLoop skips it.
@@ -251,9 +251,8 @@ public class GuiTable : GuiJsonData
         if (hoverItem != mHoverItem || hoverItem == null)
         {
             mHoverItem = hoverItem;
-            // Called without a null check, so it relies on at least one hover column being set up,
-            // which CanLoop ensures.
-            mHoverLambda(this, hoverItem);
+            // Null when only click columns are set up.
+            mHoverLambda?.Invoke(this, hoverItem);
         }
     }
 

@@ -422,7 +422,9 @@ public class EngineElementsTests
     [Fact]
     public void Job18_DragValueMovesAndMarkupLinksOpen()
     {
-        Start("BaseProcess Ui 11", new[] { "GuiDragValue Drag 20 | Position=100, 100 | Size=20, 200 | EventValueChanged=Dragged | EventDragStop=Dropped",
+        // The drag value's page is drawn 50 lower; the sheet draws no bound.
+        Start("BaseProcess Ui 11", new[] { "Page Pg 19 | Visible=true | RenderOffY=50", "GuiInfoSheet Sheet 24 | Size=50, 50 | RenderBound=false",
+            "GuiDragValue Drag 20 | PageId=19 | Position=100, 100 | Size=20, 200 | EventValueChanged=Dragged | EventDragStop=Dropped",
             "GuiMarkup Info 21 | Position=300, 50 | Size=400, 400 | FontId=5 | JsonId=6",
             "GuiGradientRect Shade 22 | Size=50, 50 | GradientMode=DIAGONAL_1 | Alpha=0", "GuiRotatedFilledRect Spin 23 | Position=600, 400 | Size=40, 20 | Angle=90 | Pivot=CENTER" }, UiFiles);
         // A gradient from clear to opaque is still drawn.
@@ -434,7 +436,8 @@ public class EngineElementsTests
         Vector2F ul = (Vector2F)corners[4], dr = (Vector2F)corners[7];
         Near(600, 400, (ul + dr) * 0.5f);
         Near(20, 40, new Vector2F(Math.Abs(ul.x - dr.x), Math.Abs(ul.y - dr.y)));
-        Drag(110, 200, 110, 150);
+        Assert.Null(El<GuiRect>("Sheet_bound"));
+        Drag(110, 250, 110, 200);
         Assert.InRange(El<GuiDragValue>("Drag").CurValue, 0.74f, 0.76f);
         Assert.Contains("Dragged", Recorder.Events);
         Assert.Equal("Dropped", Recorder.Events.Last());

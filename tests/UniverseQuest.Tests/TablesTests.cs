@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -106,7 +107,13 @@ public class TablesTests
     [Fact]
     public void HeaderClickSortsASecondReversesTheArrowFollowsAndTheLongTableScrolls()
     {
-        OpenTable("BtnMissions", "MissionsTable");
+        GuiTable table = OpenTable("BtnMissions", "MissionsTable");
+        // A table with click columns alone still answers clicks.
+        GuiText clicked = null, first = El<GuiText>(Cell("MissionsTable", "mission", 0));
+        table.SetupHoverColumns(null, null);
+        table.SetupClickColumns((t, item) => clicked = item, new[] { "mission" });
+        Click(first);
+        Assert.Same(first, clicked);
         GuiButton header = El<GuiButton>("MissionsTable_mission");
         GuiFilledRect arrow = El<GuiFilledRect>("MissionsTableSortingArrow");
         string[] byName = { "Apollo 11", "Apollo 13", "Apollo 8", "Hubble Space Telescope", "Mars Pathfinder", "Sputnik 1", "Vostok 1", "Voyager 1" };
@@ -166,6 +173,12 @@ public class TablesTests
         Go(Cell("MissionsTable", "mission", 4));
         Assert.Equal(0, bkg.Alpha);
         Click(main);
+        Seconds(0.5f);
+        Assert.Equal(0.85f, bkg.Alpha, 3);
+
+        // An image that did not load opens full screen too.
+        El<GuiCarousel>("MissionDetailCarousel").Setup(new List<GuiCarousel.Item> { new GuiCarousel.Item("Images/none.jpg", "", "") });
+        Click(El<GuiFilledRect>("MissionDetailCarouselImg1"));
         Seconds(0.5f);
         Assert.Equal(0.85f, bkg.Alpha, 3);
         Assert.False(LoggedError, Log.ToString());
