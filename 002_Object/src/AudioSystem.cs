@@ -133,7 +133,7 @@ public class SoundSystem {
 public class MusicPlayer {
     public static MusicPlayer Get { get; } = new MusicPlayer();
 
-    private int mSongHandle = -1;
+    private volatile int mSongHandle = -1;
     private int mCurrentSongIdx = -1;
     private float mVolume = 1f;
     private float mBreakTime = -1f;

@@ -117,9 +117,9 @@ public class CorePC : Core
 
             if (mPositionFlag)
             {
-                // Maximized coordinates aren't stored, so restoring goes back to the last normal
-                // position.
-                if (mForm.WindowState != FormWindowState.Maximized)
+                // Maximized and minimized coordinates aren't stored, so restoring goes back to the
+                // last normal position.
+                if (mForm.WindowState == FormWindowState.Normal)
                 {
                     UserProfile.Get.SetValue("wndX", mForm.Location.X);
                     UserProfile.Get.SetValue("wndY", mForm.Location.Y);
@@ -132,8 +132,9 @@ public class CorePC : Core
                 UpdateWindow();
                 mResizeFlag = false;
 
-                UserProfile.Get.SetValue("maximized", mForm.WindowState == FormWindowState.Maximized);
-                if (mForm.WindowState != FormWindowState.Maximized)
+                if (mForm.WindowState != FormWindowState.Minimized)
+                    UserProfile.Get.SetValue("maximized", mForm.WindowState == FormWindowState.Maximized);
+                if (mForm.WindowState == FormWindowState.Normal)
                 {
                     UserProfile.Get.SetValue("wndW", mForm.ClientSize.Width);
                     UserProfile.Get.SetValue("wndH", mForm.ClientSize.Height);

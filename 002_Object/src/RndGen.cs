@@ -8,8 +8,8 @@ public class RndGen
     // get random integer between min and max, included
     public static int GetInt(int min, int max)
     {
-        // Any negative max gives 0 even when min is lower, such as the range -5..-1.
-        if (max < 0 || max < min)
+        // A max below min gives 0.
+        if (max < min)
             return 0;
 
         // Random.Next excludes its upper bound, hence the +1; max equal to int.MaxValue overflows

@@ -43,11 +43,14 @@ public class Serialization {
     // serialize all objects in the vector
     // path -> file to serialize into
     // objects -> objects to serialize
-    internal static void SerializeAll(string path, IReflection[] objects) {
-        Start(path, true);
+    // true on success
+    internal static bool SerializeAll(string path, IReflection[] objects) {
+        if (!Start(path, true))
+            return false;
         foreach (IReflection obj in objects)
             Serialize(obj);
         Stop();
+        return true;
     }
 
     //

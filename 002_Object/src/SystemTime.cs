@@ -8,9 +8,9 @@ public class SystemTime {
     private static long sPreviousFrameTicks = 0;
 
     public static long SysTicks {
-        // Converts to microseconds, multiplying before dividing to keep precision; with Frequency
-        // 10,000,000, 25,000,000 ticks give 2,500,000.
-        get { return sStopWatch.ElapsedTicks * 1000000 / Stopwatch.Frequency; }
+        // Converts to microseconds, multiplying before dividing to keep precision, in double so the
+        // product can't overflow; with Frequency 10,000,000, 25,000,000 ticks give 2,500,000.
+        get { return (long)(sStopWatch.ElapsedTicks * 1000000d / Stopwatch.Frequency); }
     }
 
     public static float SysTime {
