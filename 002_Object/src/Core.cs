@@ -346,6 +346,8 @@ public class Core
         Serialization.DeserializeAll("Resources.state", out rscRefl);
         IReflection[] procRefl;
         Serialization.DeserializeAll("Processes.state", out procRefl);
+        // Each process was sorted in as it was created, before its id was read.
+        SortProcesses();
 
         // Globals must already hold VariantPID when VariantName is set; a missing process makes
         // this line throw.

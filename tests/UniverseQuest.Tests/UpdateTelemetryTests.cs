@@ -32,6 +32,8 @@ public class UpdateTelemetryTests
         ProgramHarness.Seconds(1.2f);
         Page dialog = ProgramHarness.El<Page>("YesNoDialogPage");
         Assert.True(dialog.Visible);
+        // The dialog's process is drawn last, over UniverseQuest's background.
+        Assert.Equal("GameUtils", Core.Get.Processes[0].Name);
         Assert.False(ProgramHarness.El<Page>("PageMainMenu").Visible);
         Assert.Equal(Loc.L("lkUpdateDialog"), ProgramHarness.El<GuiText>("YesNoDialogText").Text);
 
