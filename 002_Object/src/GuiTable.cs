@@ -353,7 +353,8 @@ public class GuiTable : GuiJsonData
         if (Input.Get.WasClick && mClickLambda != null)
         {
             GuiText clicked = CallbackItemUnderCursor(mClickItems);
-            if (clicked != null) { mClickLambda(this, clicked); }
+            // Rows may have scrolled under a still cursor, so the hover follows the click first.
+            if (clicked != null) { UpdateHoverItem(CallbackItemUnderCursor(mHoverItems)); mClickLambda(this, clicked); }
         }
 
         // track significant movement to reduce cpu usage

@@ -73,6 +73,19 @@ public class TablesTests
         Go(Cell("MissionsTable", "mission", 0));
         Assert.Equal("Mission: Sputnik 1", Text("MissionDetailHeader"));
         Assert.Equal("", Text("MissionDetailRecap"));
+
+        // Rows scrolled by key under a still cursor: a click opens the row now under it, header too.
+        Go("MissionDetailBack");
+        Vector2F at = El<GuiText>(Cell("MissionsTable", "mission", 2)).Bound.Center;
+        MoveTo(at);
+        KeyDown(Keys.End);
+        Frames();
+        KeyUp(Keys.End);
+        Seconds(1f);
+        Click(at);
+        Seconds(1.5f);
+        Assert.Equal("Mission: Apollo 11", Text("MissionDetailHeader"));
+        Assert.Equal("Apollo 11 lifts off, 16 July 1969", Text("MissionDetailCarouselDesc1"));
         Assert.False(LoggedError, Log.ToString());
     }
 
