@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 
-using System.Windows.Forms;
-
 /// <summary>
 /// File access for desktop; user-storage paths are redirected under the local application data
 /// folder unless running standalone.

@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System.Collections.Generic;
 
 /// <summary>
@@ -97,7 +96,7 @@ public class GuiCarousel : PageElement
     }
 
 
-    protected internal override void RunTimeInit() // From IGuiElement.
+    protected internal override void RunTimeInit() // From BaseElement.
     {
         GuiText CreateDesc(int n, float off, float ySize)
         {

@@ -1,6 +1,3 @@
-using Newtonsoft.Json;
-using System.ComponentModel;
-
 /// <summary>
 /// Container with a background.
 /// </summary>
@@ -45,7 +42,7 @@ public class GuiContainer : PageElement
     protected GuiContainer() {}
 
 
-    protected internal override void RunTimeInit() // From IGuiElement.
+    protected internal override void RunTimeInit() // From BaseElement.
     {
         // The background and input block are placed one priority below the container, so its
         // contents draw and take input above them.

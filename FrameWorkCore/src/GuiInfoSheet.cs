@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System.Collections.Generic;
 
 /// <summary>
@@ -49,7 +48,7 @@ public class GuiInfoSheet : PageElement
     }
 
 
-    protected internal override void RunTimeInit() // From IGuiElement.
+    protected internal override void RunTimeInit() // From BaseElement.
     {
         if (!RenderBound)
             return;

@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 /// <summary>
 /// Container with a background and a JSON data.
 /// </summary>

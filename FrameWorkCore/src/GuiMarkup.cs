@@ -1,8 +1,6 @@
-using Newtonsoft.Json;
-
 public class GuiMarkup : GuiJsonData
 {
-    protected internal override void RunTimeInit() // From IGuiElement.
+    protected internal override void RunTimeInit() // From BaseElement.
     {
         base.RunTimeInit();
 

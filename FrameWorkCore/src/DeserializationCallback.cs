@@ -1,6 +1,3 @@
-using System.Windows.Forms.Design;
-using Newtonsoft.Json;
-
 /// <summary>
 /// Receives a type name and an id, and returns the matching object.
 /// </summary>
