@@ -606,8 +606,7 @@ public class Core
     public bool SetObjPropVal(string objName, string prop, object val)
     {
         BaseObject obj = GetBaseObject(objName);
-        // The cast throws if the object found does not implement IReflection.
-        bool ret = obj == null ? false : Reflection.SetPropertyValue((IReflection)obj, prop, val);
+        bool ret = obj == null ? false : Reflection.SetPropertyValue(obj, prop, val);
 
         if (!ret)
             Logger.Get.ErrorLog("Core.SetObjPropVal: object or property invalid, or property type does not match (obj:" + objName + ",prop:" + prop + ")");
@@ -622,7 +621,7 @@ public class Core
 
     public void BatchSetElementPropVal(string elementNamePrefix, string prop, object val)
     {
-        BatchActionOnElements<BaseElement>(elementNamePrefix, (BaseElement el) => Reflection.SetPropertyValue((IReflection)el, prop, val));
+        BatchActionOnElements<BaseElement>(elementNamePrefix, (BaseElement el) => Reflection.SetPropertyValue(el, prop, val));
     }
 
     public void BatchSetElementProp<T>(string elementNamePrefix, string prop, string val) where T : BaseElement
@@ -632,7 +631,7 @@ public class Core
 
     public void BatchSetElementPropVal<T>(string elementNamePrefix, string prop, object val) where T : BaseElement
     {
-        BatchActionOnElements<T>(elementNamePrefix, (BaseElement el) => Reflection.SetPropertyValue((IReflection)el, prop, val));
+        BatchActionOnElements<T>(elementNamePrefix, (BaseElement el) => Reflection.SetPropertyValue(el, prop, val));
     }
 
     /// <summary>

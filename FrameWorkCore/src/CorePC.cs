@@ -18,7 +18,7 @@ public class CorePC : Core
     public static void Create() { sInstance = new CorePC(); }
     public static CorePC Get { get { return sInstance as CorePC; } }
 
-    private static string sFormCaption = "FrameWorkCore v1.5.6";
+    private static string sFormCaption = kCoreVersion;
     public static string FormCaption { set { sFormCaption = value; } }
 
     private RawInputForm mForm;
@@ -59,8 +59,8 @@ public class CorePC : Core
         int h = Math.Min(screen.Height, UserProfile.Get.GetInt("wndH", (int)(0.8f * screen.Height)));
         // Position is kept at least 100 px inside the right and bottom edges so a saved position
         // can't leave the window off screen. Default on 1920x1080: w=1728, x=(1920-1728)/2-10=86.
-        int x = Math.Min(screen.Width - 100, Math.Max(0, UserProfile.Get.GetInt("wndX", (int)((screen.Width - w) / 2 - 10))));
-        int y = Math.Min(screen.Height - 100, Math.Max(0, UserProfile.Get.GetInt("wndY", (int)((screen.Height - h) / 2 - 50))));
+        int x = Math.Min(screen.Width - 100, Math.Max(0, UserProfile.Get.GetInt("wndX", (screen.Width - w) / 2 - 10)));
+        int y = Math.Min(screen.Height - 100, Math.Max(0, UserProfile.Get.GetInt("wndY", (screen.Height - h) / 2 - 50)));
 
         mForm.FormBorderStyle = FormBorderStyle.Sizable;
         // Manual start position is needed or Windows ignores Location.
@@ -75,9 +75,8 @@ public class CorePC : Core
         mForm.FormClosed += (object sender, FormClosedEventArgs args) => { mBreakLoop = true; };
         mForm.ClientSizeChanged += (object sender, System.EventArgs args) => { mResizeFlag = true; };
         mForm.LocationChanged += (object sender, System.EventArgs args) => { mPositionFlag = true; };
-        // KeyData of Alt+Enter is Keys.Return | Keys.Alt; Return (13) equals LButton|MButton|Back
-        // (1|4|8).
-        mForm.KeyDown += (object sender, KeyEventArgs args) => { mFullScreenFlag |= (args.KeyData == (Keys.LButton | Keys.MButton | Keys.Back | Keys.Alt)); }; // Alt+Enter
+        // KeyData of Alt+Enter is Keys.Return | Keys.Alt.
+        mForm.KeyDown += (object sender, KeyEventArgs args) => { mFullScreenFlag |= (args.KeyData == (Keys.Return | Keys.Alt)); }; // Alt+Enter
 
         mForm.Show();
         mForm.Activate();

@@ -1,6 +1,6 @@
 public class SoundPlayer : BaseElement {
     public Ref SoundId {
-        get { return new Ref((BaseObject)null); }
+        get { return new Ref(null); }
         set {
             SoundResource snd = null;
             ResourceRef(ref snd, value);

@@ -6,7 +6,7 @@ class UniverseQuestPCMain
         UniverseQuestGame.InitUniverseQuest();
 
         // Caption must be set before CorePC.Create, which builds the window.
-        CorePC.FormCaption = "UniverseQuestPC (FrameWorkCore v1.5.6)";
+        CorePC.FormCaption = "UniverseQuestPC (" + Core.kCoreVersion + ")";
 
         CorePC.Create();
         Core.Get.Init();
