@@ -322,8 +322,8 @@ public class Canvas {
 		dr = m.ApplyToPoint(new Vector2F(p.x + s.x, p.y + s.y));
 	}
 
-	private Vector2F _PivotPoint(Vector2F p, Vector2F s, Pivot rp) {
-		switch(rp) {
+	private Vector2F _PivotPoint(Vector2F p, Vector2F s, Pivot pivot) {
+		switch(pivot) {
 			case Pivot.UP_LEFT:
 				return new Vector2F(p.x + 0.0f * s.x, p.y + 0.0f * s.y);
 			case Pivot.UP_CENTER:

@@ -11,8 +11,8 @@ public class Interpolator : BaseElement
 	private BaseElement mObj;
 	private PropertyHandler mPropHandler = new PropertyHandler(null);
 	private string mProperty = string.Empty;
-	private float mD = -1;
-	private int mFD;
+	private float mDelayLeft = -1;
+	private int mFrameDelayLeft;
 	private int mFrameDelay;
 	private float mExp = 1.0f;
 	public float T { get; set; } = -1;
@@ -53,8 +53,8 @@ public class Interpolator : BaseElement
 			if(value)
 			{
 				T = Time;
-				mD = Delay;
-				mFD = mFrameDelay;
+				mDelayLeft = Delay;
+				mFrameDelayLeft = mFrameDelay;
 				// Setting true restarts timing and writes the start value (t = 1) at once.
 				if(CanLoop) Reflection.SetPropertyValue(mObj, mPropHandler, Compute(1));
 			}
@@ -72,21 +72,21 @@ public class Interpolator : BaseElement
 	{
 		float deltaT = SystemTime.Delta;
 
-		if(mD >= 0.0f)
+		if(mDelayLeft >= 0.0f)
 		{
-			mD -= deltaT;
-			if(mD < 0.0f)
+			mDelayLeft -= deltaT;
+			if(mDelayLeft < 0.0f)
 			{
 				// The delay overshoot carries into the first step; e.g. 0.02 left with a 0.05
 				// frame leaves 0.03 to animate.
-				deltaT = -mD;
-				mD = -1;
+				deltaT = -mDelayLeft;
+				mDelayLeft = -1;
 			}
 		}
 
-		if(mD < 0.0f) 
+		if(mDelayLeft < 0.0f) 
 		{
-			if(--mFD < 0)
+			if(--mFrameDelayLeft < 0)
 			{
 				T = (T > deltaT) ? T - deltaT : -1;
 				// t runs from 1 down to 0, so Compute must map 1 to the start value and 0 to the

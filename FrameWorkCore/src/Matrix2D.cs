@@ -25,7 +25,7 @@ public struct Matrix2D
 
     public static readonly Matrix2D Identity = Scale(1);
 
-    // matrices multiplication operator that generates w1 * w2
+    // matrices multiplication operator that generates m1 * m2
 
     public static Matrix2D operator *(Matrix2D m1, Matrix2D m2)
     {

@@ -67,8 +67,8 @@ public class RTScene : BaseProcess
         RTSetCamera(SceneHandle, Camera.Pos.x, Camera.Pos.y, Camera.Pos.z, Camera.Rot.x, Camera.Rot.y, Camera.Rot.z);
         // The value returned by the update is averaged and shown in the profiler as millions of
         // rays per second.
-        float frameTime = RTUpdateScene(SceneHandle);
-        mRTPerfSampler.Sample(frameTime);
+        float megaRaysPerSec = RTUpdateScene(SceneHandle);
+        mRTPerfSampler.Sample(megaRaysPerSec);
         Profiler.SetCustomString("RT", "RTPerf: " + mRTPerfSampler.GetAvgVal().ToString("f1") + " MRays/sec");
     }
 

@@ -168,19 +168,19 @@ class UniverseQuestEventHandler : EventHandler {
 		}
 
 		foreach (string img in imgList) {
-			string credit = String.Empty, id = String.Empty;
-			string spyName = Loc.Get.Lang.ToUpper() + ":";
+			string credit = String.Empty, caption = String.Empty;
+			string langPrefix = Loc.Get.Lang.ToUpper() + ":";
 			int handle = FileIO.Get.OpenFileR("Images/" + img + ".txt");
 			if (handle != -1) {
 				credit = FormatCreditText(FileIO.Get.ReadLine(handle));
-				while ((id = FileIO.Get.ReadLine(handle)) != null) { if (id.StartsWith(spyName)) { id = id.Replace(spyName, ""); break; } };
+				while ((caption = FileIO.Get.ReadLine(handle)) != null) { if (caption.StartsWith(langPrefix)) { caption = caption.Replace(langPrefix, ""); break; } };
 				// Restores an empty string when no language line was found, since the read loop
-				// leaves id null.
-				id = id ?? String.Empty;
+				// leaves caption null.
+				caption = caption ?? String.Empty;
 				FileIO.Get.CloseFile(handle);
 			}
 
-			imgs.Add(new GuiCarousel.Item("Images/" + img + ".jpg", id, credit));
+			imgs.Add(new GuiCarousel.Item("Images/" + img + ".jpg", caption, credit));
 		}
 
 		if (table == mMissionsTable) {
@@ -224,8 +224,8 @@ class UniverseQuestEventHandler : EventHandler {
 	}
 
 	public void EMM3DProtoClicked(BaseObject sender) {
-		FW3DScene prevScene3D = Core.Get.GetElement<FW3DScene>();
-		prevScene3D.Active = !prevScene3D.Active;
+		FW3DScene scene3D = Core.Get.GetElement<FW3DScene>();
+		scene3D.Active = !scene3D.Active;
 	}
 
 	internal static readonly string	THIS_VERSION = "20210208";
