@@ -9,8 +9,8 @@ using Xunit;
 using static ProgramHarness;
 
 /// <summary>
-/// Engine jobs 14 to 20 (animation and timers, sound, RT scene, collision, other elements, profiler,
-/// pictures) through the engine as the program joins it, on state files each test writes.
+/// The engine's animation and timers, sound, RT scene, collision, other elements, profiler and
+/// pictures, through the engine as the program joins it, on state files each test writes.
 /// </summary>
 public class EngineElementsTests
 {
@@ -89,10 +89,10 @@ public class EngineElementsTests
         "InterpolatorFloat I1 30", "InterpolatorFloat I2 31", "InterpolatorFloat I3 32", "InterpolatorFloat I4 33",
         "GuiText Target 40", "InterpolatorFloat Move 41 | ObjId=40 | Property=PosX | Float1=100 | Float2=300 | Time=0.6 | Delay=0.2 | Exp=2 | StopEvent=Moved" };
 
-    // ---- Job 14: animation and timers ----
+    // ---- animation and timers ----
 
     [Fact]
-    public void Job14_PagesCrossFadeTimersFireAndTheDialogAnswers()
+    public void PagesCrossFadeTimersFireAndTheDialogAnswers()
     {
         Start(Utils, Pages);
         Page a = El<Page>("PgA"), b = El<Page>("PgB");
@@ -228,7 +228,7 @@ public class EngineElementsTests
         Assert.False(anim.Animating);
     }
 
-    // ---- Job 15: sound ----
+    // ---- sound ----
 
     static string NextSong(float delay = 0)
     {
@@ -252,7 +252,7 @@ public class EngineElementsTests
     }
 
     [Fact]
-    public void Job15_SoundsPlayAndSongsFollowOneAnother()
+    public void SoundsPlayAndSongsFollowOneAnother()
     {
         StartSound();
         try
@@ -299,12 +299,12 @@ public class EngineElementsTests
         finally { MusicPlayer.Get.Reset(); }
     }
 
-    // ---- Job 16: RT 3D scene ----
+    // ---- RT 3D scene ----
 
     static int Handle(object el, string field = "mHandle") { return (int)Field(el, field); }
 
     [Fact]
-    public void Job16_RTSceneAddsUpdatesAndRemovesItsObjects()
+    public void RTSceneAddsUpdatesAndRemovesItsObjects()
     {
         Start("RTScene Scene 12", new[] { "RTBox Block 20 | Position=100, 100 | Size=50, 50 | SpecFaces=FB | SpecK=0.5",
             "RTLight Lamp 21 | PosZ=-50", "RTLightBox Glow 22 | Intensity=0.8", "RTAmbientLight Sky 23 | Intensity=0.2" });
@@ -338,10 +338,10 @@ public class EngineElementsTests
         Assert.Equal(-1, Handle(glow, "mBoxHandle"));
     }
 
-    // ---- Job 17: collision and snapping ----
+    // ---- collision and snapping ----
 
     [Fact]
-    public void Job17_ACrateFallsOntoTheFloorAgainstTheWallAndTheWallIsDragged()
+    public void ACrateFallsOntoTheFloorAgainstTheWallAndTheWallIsDragged()
     {
         Start("RTScene Scene 12", new[] { "RTBox Floor 20 | Position=0, 400 | Size=960, 40", "RTBox Wall 21 | Position=600, 0 | Size=40, 400",
             "RTDynamicBox Crate 22 | Position=500, 300 | Size=40, 40" });
@@ -413,14 +413,14 @@ public class EngineElementsTests
         Assert.False(snapper.HasObject);
     }
 
-    // ---- Job 18: other elements ----
+    // ---- other elements ----
 
     static readonly string[] UiFiles = { "Resources.state", State("FontResource Font 5 | File=font.sf", "JsonResource Markup 6 | File=markup.json",
         "TextureResource Old 7", "TextureResource New 8"), "font.sf", "",
         "markup.json", "[{\"text\":\"Hello\",\"size\":20},{\"image\":\"none.png\"},{\"link\":\"https://example.org/a\"}]" };
 
     [Fact]
-    public void Job18_DragValueMovesAndMarkupLinksOpen()
+    public void DragValueMovesAndMarkupLinksOpen()
     {
         // The drag value's page is drawn 50 lower; the sheet draws no bound.
         Start("BaseProcess Ui 11", new[] { "Page Pg 19 | Visible=true | RenderOffY=50", "GuiInfoSheet Sheet 24 | Size=50, 50 | RenderBound=false",
@@ -498,10 +498,10 @@ public class EngineElementsTests
         Assert.Equal(new RGBColor(0, 0, 255), tile.Color);
     }
 
-    // ---- Job 19: profiler ----
+    // ---- profiler ----
 
     [Fact]
-    public void Job19_TheProfilerSamplesTimingsStringsAndFrameRate()
+    public void TheProfilerSamplesTimingsStringsAndFrameRate()
     {
         Start("RTScene Scene 12", new string[0], "MontserratAlternates-16.sf", "");
         var profiler = new Profiler { Active = true };
@@ -518,10 +518,10 @@ public class EngineElementsTests
         Assert.False(ProgramHarness.LoggedError);
     }
 
-    // ---- Job 20: pictures ----
+    // ---- pictures ----
 
     [Fact]
-    public void Job20_APictureIsSavedIntoPicturesAndFoundThere()
+    public void APictureIsSavedIntoPicturesAndFoundThere()
     {
         string pictures = ProgramHarness.WorkDir();
         Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Engine jobs 10 to 13: state save and load, scripts, localisation and profile, files.</summary>
+/// <summary>The engine's state save and load, scripts, localisation and profile, files.</summary>
 public class EngineStateScriptLocFileTests
 {
     /// <summary>A test's own handler, as a game supplies one: it records the script's code callbacks.</summary>
@@ -48,7 +48,7 @@ public class EngineStateScriptLocFileTests
 
     static GuiText Text(string name) { return ProgramHarness.El<GuiText>(name); }
 
-    // Job 10 -----------------------------------------------------------------------------------
+    // State files -------------------------------------------------------------------------------
 
     [Fact]
     public void SerializeWritesTheStateFilesAndDeserializeRestoresObjectsPropertiesAndReferences()
@@ -88,7 +88,7 @@ public class EngineStateScriptLocFileTests
         Assert.Null(Core.Get.GetElement("Late"));
     }
 
-    // Job 11 -----------------------------------------------------------------------------------
+    // Scripts -----------------------------------------------------------------------------------
 
     [Fact]
     public void AnEventRunsTheScriptFunctionOfItsName()
@@ -126,7 +126,7 @@ public class EngineStateScriptLocFileTests
         Assert.Contains("! ERROR ! (Script function: Run): Pre-process error", log);
     }
 
-    // Job 12 -----------------------------------------------------------------------------------
+    // Localisation ------------------------------------------------------------------------------
 
     const string LocJson = "[{\"en\":1,\"fr\":2,\"de\":3},{\"lkHi\":\"Hello\",\"lkBye\":\"Bye\",\"lkN\":\"% left\"},"
         + "{\"lkHi\":\"Bonjour\"},{\"lkHi\":\"Hallo\"}]";
@@ -163,7 +163,7 @@ public class EngineStateScriptLocFileTests
         Assert.Equal("en", Loc.Get.Lang);
     }
 
-    // Job 13 -----------------------------------------------------------------------------------
+    // Files -------------------------------------------------------------------------------------
 
     [Fact]
     public void FilesAreWrittenAndReadPlainAndEncodedAndJsonIsChangedAndSaved()

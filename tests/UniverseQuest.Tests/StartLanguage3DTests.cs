@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Xunit;
 using static ProgramHarness;
 
-/// <summary>Jobs 1 (start), 6 (language) and 9 (3D prototype), on the shipped data.</summary>
+/// <summary>The start, the language switch and the 3D prototype, on the shipped data.</summary>
 public class StartLanguage3DTests
 {
     [Fact]

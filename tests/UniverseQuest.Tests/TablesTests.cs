@@ -5,7 +5,7 @@ using Xunit;
 using static ProgramHarness;
 
 /// <summary>
-/// Jobs 2 (missions), 3 (rockets), 4 (tables) and 5 (carousel) on the shipped data, then the rules
+/// The missions, rockets, tables and carousel on the shipped data, then the rules
 /// they rest on: credit formatting, language fallback, preview sizing and sorting order.
 /// </summary>
 public class TablesTests
